@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CanvasLink : MonoBehaviour
+{
+    public static Transform Transform;
+
+    private void Start()
+    {
+        Transform = GetComponent<Transform>();
+    }
+}
