@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class MessageBox
 {
-    public static Image Show(string text, Transform parent, Vector2 pos, bool isError = false)
+    public static GameObject Show(string text, Transform parent, Vector2 pos, bool isError = false)
     {
         // The prefab's children are used by index: 0 is the text, 1 is shown normally and 2
         // replaces it for errors.
@@ -19,6 +19,6 @@ public class MessageBox
         // The box width follows the text's preferred width plus 125 units of padding, keeping its
         // height.
         message.rectTransform.sizeDelta = new Vector2(componentTextMesh.preferredWidth + 125, message.rectTransform.sizeDelta.y);
-        return message;
+        return message.gameObject;
     }
 }

@@ -10,7 +10,7 @@ using Debug = UnityEngine.Debug;
 public class WebConnection : MonoBehaviour
 {
     public float timeOut = 10f;
-    private readonly string _url = "wss://chat-server.example:8081";
+    [SerializeField] private string _url = "wss://chat-server.example:8081";
     private TaskCompletionSource<bool> _connectTask;
     private AudioTransmitter _audioTransmitter;
 
@@ -128,8 +128,8 @@ public class WebConnection : MonoBehaviour
 
     /// <summary>
     /// Runs on the socket thread; all Unity object access is queued to the main thread. Every
-    /// payload is parsed once per message shape, since the same JSON may be a delete, a friend
-    /// acceptance or a chat message.
+    /// payload is parsed once per message shape, since the same JSON may be a delete, a voice chunk,
+    /// a friend acceptance or a chat message.
     /// </summary>
     private void OnMessage(object sender, MessageEventArgs e)
     {
@@ -149,6 +149,14 @@ public class WebConnection : MonoBehaviour
                 if (siblingIndexMessage.IsDelete == "DELETE")
                 {
                     G.ChatView.StartCoroutine(DeleteMessage(siblingIndexMessage));
+                    return;
+                }
+
+                // A voice payload goes to the transmitter's playback buffer, not the chat.
+                VoiceData voiceData = GetVoiceDataMessage(e.Data);
+                if (voiceData?.audioBytes != null)
+                {
+                    _audioTransmitter.DecodeData(voiceData.audioBytes);
                     return;
                 }
 

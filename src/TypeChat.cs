@@ -1,0 +1,5 @@
+public enum TypeChat
+{
+    Friend,
+    Group
+}
