@@ -18,7 +18,7 @@ public static class ConsoleCommands
 
     static readonly string[] PathCommands = { "type", "click", "rclick", "enter", "exit", "scroll", "drag" };
 
-    public static bool QuitRequested { get; private set; }
+    public static bool QuitRequested { get; set; }
 
     // Runs one line; returns what it prints (empty when nothing), errors as "error: ...".
     public static string Run(string line)
@@ -172,7 +172,7 @@ public static class ConsoleCommands
         if (input != null) sb.Append(" [input \"").Append(input.text).Append("\"]");
         else if (text != null && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
         if (img != null && img.sprite != null)
-            sb.Append(" [image ").Append(img.sprite.name).Append(' ').Append(img.sprite.rect.width).Append('x').Append(img.sprite.rect.height).Append(']');
+            sb.Append(" [image ").Append(img.sprite.name).Append(img.sprite.name.Length > 0 ? " " : "").Append(img.sprite.rect.width).Append('x').Append(img.sprite.rect.height).Append(']');
         sb.Append('\n');
         if (input != null) return;
         foreach (Transform c in go.transform) Dump(c.gameObject, depth + 1, sb);

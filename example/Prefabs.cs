@@ -48,6 +48,7 @@ public static partial class Scene
         var grid = O("Photos", m, 70, 80, 500, 0);
         v.ImageGrid = A<PhotoGridLayout>(grid);
         v.ImageGrid.Content = R(O("Content", grid, 0, 0, 500, 0));
+        A<ImageGrid>(grid).ContentPhoto = v.ImageGrid.Content; // the older fixed-column grid, same content
         v.PointTime = O("PointTime", m, 5, 8, 0, 0).transform;
         v.PointHintAction = O("PointHintAction", m, 1060, -20, 0, 0).transform;
         return m;

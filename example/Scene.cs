@@ -61,6 +61,7 @@ public static partial class Scene
         A<FpsLimiter>(sys);
         A<CursorHandler>(sys);
         A<TrayNotifications>(sys);
+        A<ClipboardImage>(sys);
         A<GetTextMeshProCharacterCodes>(sys).fontAsset = EmojiFont();
         var defaults = A<DefaultState>(sys);
         var uploader = A<ImageUploader>(sys);
