@@ -52,6 +52,7 @@ public static class ConsoleCommands
             if (t.Count < 2) return "error: " + cmd + " needs a path";
             var go = Find(t[1]);
             if (go == null) return "error: no object at " + t[1];
+            if (cmd != "exit" && !go.activeInHierarchy) return "error: " + t[1] + " is not shown";
             var es = EventSystem.current;
             switch (cmd)
             {

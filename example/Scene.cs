@@ -98,6 +98,7 @@ public static partial class Scene
         sf.Username = Inp("Search", side, 10, 60, 280, 36, "Найти беседу");
         sf.FriendNotFound = Txt("FriendNotFound", side, 10, 110, 280, 30, "Друг не найден", false).gameObject;
         L(sf.Username.onValueChanged, sf, "Search");
+        L(list.Friends.onClick, sf, "ShowAll");
         var friendList = Scroll("FriendList", side, 0, 110, 300, 830, 300, 60);
         var groupList = Scroll("GroupList", side, 0, 110, 300, 830, 300, 60, false);
         sf.Content = list.ContentFriend = friendList.content;

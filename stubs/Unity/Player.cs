@@ -230,7 +230,12 @@ namespace UnityEngine
             Application.targetFrameRate = 60;
         }
 
-        public static void Quit() => Send("OnApplicationQuit", null);
+        // As a player exits: OnApplicationQuit, then every object is destroyed.
+        public static void Quit()
+        {
+            Send("OnApplicationQuit", null);
+            Reset();
+        }
 
         public static void SetFocus(bool focus) => Send("OnApplicationFocus", focus);
 
