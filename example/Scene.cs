@@ -69,7 +69,7 @@ public static partial class Scene
         typeof(WebConnection).GetField("_url", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wc, socketUrl);
         A<AudioSource>(wcGo);
         A<AudioTransmitter>(wcGo)._receivedPlay = true;
-        A<AudioSource>(voice);
+        A<AudioSource>(voice).clip = AudioClip.Create("Voice", 16000, 1, 16000, false); // the track WebRTCClient starts
         A<WebRTCClient>(voice);
 
         // The canvas's panels, in drawing order (later ones cover earlier ones).

@@ -30,10 +30,6 @@ public class LoginUser : MonoBehaviour
     public void Login()
     {
         StartCoroutine(Input(email.text, password.text));
-
-        PlayerPrefs.SetString("email", email.text);
-        PlayerPrefs.SetString("password", password.text);
-        PlayerPrefs.Save();
     }
 
     public IEnumerator Input(string email, string password)
@@ -64,6 +60,10 @@ public class LoginUser : MonoBehaviour
 
                     yield break;
                 }
+
+                PlayerPrefs.SetString("email", email);
+                PlayerPrefs.SetString("password", password);
+                PlayerPrefs.Save();
 
                 Loading.gameObject.SetActive(true);
 

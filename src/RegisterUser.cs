@@ -147,6 +147,8 @@ public class RegisterUser : MonoBehaviour
 
                 yield return G.ShowRequestFriend.Show();
 
+                G.EmojySystem.AddListeners();
+
                 Loading.transform.SetParent(transform.parent);
                 gameObject.SetActive(false);
                 Loading.transform.GetChild(0).gameObject.SetActive(false);

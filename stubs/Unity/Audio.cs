@@ -61,12 +61,14 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        private DateTime _playEnd;
+        private DateTime _playEnd, _reported;
+        private int _plays;
 
         public AudioClip clip { get; set; }
         public bool isPlaying => DateTime.UtcNow < _playEnd;
 
-        // No sound device: reports what would play.
+        // No sound device: reports what would play when playing starts (after a second of silence),
+        // then at most once a second with the count of plays since.
         public void Play()
         {
             if (clip == null)
@@ -74,8 +76,16 @@ namespace UnityEngine
                 Debug.Log("AudioSource.Play: no clip");
                 return;
             }
-            _playEnd = DateTime.UtcNow.AddSeconds(clip.length);
-            Debug.Log(string.Format(CultureInfo.InvariantCulture, "AudioSource.Play: '{0}' {1} samples, peak {2:0.00}", clip.name, clip.samples, clip.Peak()));
+            DateTime now = DateTime.UtcNow;
+            bool starts = now > _playEnd.AddSeconds(1);
+            _playEnd = now.AddSeconds(clip.length);
+            _plays++;
+            if (!starts && now < _reported.AddSeconds(1))
+                return;
+            Debug.Log(string.Format(CultureInfo.InvariantCulture, starts ? "AudioSource.Play: '{0}' {1} samples, peak {2:0.00}"
+                : "AudioSource.Play: '{0}' {3} plays, peak {2:0.00}", clip.name, clip.samples, clip.Peak(), _plays));
+            _reported = now;
+            _plays = 0;
         }
     }
 

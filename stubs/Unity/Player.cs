@@ -63,6 +63,16 @@ namespace UnityEngine
         // Thread-safe; runs on the main thread in the next frame.
         public static void Post(Action a) => s_Posted.Enqueue(a);
 
+        private static Action s_Pump;
+
+        // A Windows Forms dialog puts its own context on the thread, and an await right after it posts
+        // there. Unity's player pumps the thread's window messages; once Windows Forms is loaded, Frame does.
+        static Player() => AppDomain.CurrentDomain.AssemblyLoad += (s, e) =>
+        {
+            if (e.LoadedAssembly.GetName().Name == "System.Windows.Forms")
+                s_Pump = (Action)Delegate.CreateDelegate(typeof(Action), e.LoadedAssembly.GetType("System.Windows.Forms.Application").GetMethod("DoEvents", Type.EmptyTypes));
+        };
+
         private static void AdoptThread()
         {
             s_Main = Thread.CurrentThread;
@@ -84,6 +94,14 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            try
+            {
+                s_Pump?.Invoke();
+            }
+            catch (Exception)
+            {
+                s_Pump = null; // no display: no dialog either
+            }
             AdoptThread();
             double start = s_Clock.Elapsed.TotalSeconds;
             Time.deltaTime = s_Last < 0 ? 0f : (float)(start - s_Last);
