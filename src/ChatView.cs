@@ -174,9 +174,6 @@ public class ChatView : MonoBehaviour
         {
             float oldHeight = Content.sizeDelta.y;
             Vector2 oldPosition = Content.anchoredPosition;
-            // Starts from the last sender seen, not the neighbour of the prepended block.
-            string currentUsename = G.WebConnection.CurrentUsername;
-            DateTime? lastTimetamp = null;
 
             for (int i = 0; i < chatMessages.Length; i++)
             {
@@ -206,9 +203,9 @@ public class ChatView : MonoBehaviour
                 }
                 else
                 {
-                    // Uses TimeSpan.Minutes (0 to 59 component), unlike TotalMinutes in
-                    // LoadMessages, so a gap of 1 h 2 min counts as 2.
-                    if (chatMessages[i].answerMessage.username == null && (currentUsename == chatMessages[i].username || (lastTimetamp.HasValue && (currentTime - lastTimetamp.Value).Minutes > 5)))
+                    // Continues the message above it (the next, older one of the page) when the sender
+                    // is the same and no more than 5 minutes passed.
+                    if (chatMessages[i + 1].username == chatMessages[i].username && (currentTime - Convert.ToDateTime(chatMessages[i + 1].time)).TotalMinutes <= 5)
                     {
                         CoroutineAddMessage = StartCoroutine(AddMoreMessageRepeit(chatMessages[i].id, chatMessages[i].text, DateTime.Parse(chatMessages[i].time), spritesMessage, resolution, chatMessages[i].answerMessage));
                     }
@@ -219,20 +216,6 @@ public class ChatView : MonoBehaviour
                     }
                 }
 
-                currentUsename = chatMessages[i].username;
-
-                if (lastTimetamp != null)
-                {
-                    if ((currentTime - lastTimetamp.Value).Minutes > 5)
-                    {
-                        lastTimetamp = currentTime;
-                    }
-                }
-                else if (lastTimetamp == null)
-                {
-                    lastTimetamp = currentTime;
-                }
-
                 // Shifts the scroll by the content growth so the visible messages stay in place as
                 // items are added above them.
                 float newHeight = Content.sizeDelta.y;
@@ -240,7 +223,6 @@ public class ChatView : MonoBehaviour
                 yield return null;
             }
 
-            G.WebConnection.CurrentUsername = currentUsename;
             CountClick = 0;
             IsMoreLoading = false;
             IsLoading = false;

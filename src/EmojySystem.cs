@@ -29,6 +29,8 @@ public class EmojySystem : MonoBehaviour, IPointerExitHandler
                     if (view.Content.GetChild(j).TryGetComponent(out EmojyView emojy))
                     {
                         emojy.Code.text = "<sprite name=" + sprites[j] + ">";
+                        // Called on every login: the listener of an earlier login is dropped.
+                        emojy.GetComponent<Button>().onClick.RemoveAllListeners();
                         emojy.GetComponent<Button>().onClick.AddListener(() =>
                         {
                             MessageSender.Instance.InsertEmoji(emojy.Code.text);

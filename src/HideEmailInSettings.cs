@@ -36,6 +36,18 @@ public class HideEmailInSettings : MonoBehaviour
         Email.rectTransform.sizeDelta = new Vector2(Email.preferredWidth, Email.rectTransform.sizeDelta.y);
     }
 
+    /// <summary>
+    /// A login while the panel was hidden puts that user's email in the field: it is taken and masked.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (_originalEmail != null && Email.text.Trim('*') != "")
+        {
+            _originalEmail = Email.text;
+            OnDisable();
+        }
+    }
+
     public void Turn()
     {
         if (!_isShow)

@@ -271,8 +271,8 @@ public class WebConnection : MonoBehaviour
     }
 
     /// <summary>
-    /// Id is used as both the sibling index in the chat content and the index in the cached message
-    /// list, so the two must stay aligned.
+    /// Id is the sibling index in the chat content; the cached message list drops the entry with that
+    /// message's id (older pages shown above are not in the cache).
     /// </summary>
     private IEnumerator DeleteMessage(MessageSiblingIndexData siblingIndexMessage)
     {
@@ -287,7 +287,7 @@ public class WebConnection : MonoBehaviour
             {
                 if (discussionView.ChatId == CurrentDiscussionId)
                 {
-                    discussionView.ChatMessages.RemoveAt(siblingIndexMessage.Id);
+                    discussionView.ChatMessages.RemoveAll(m => m.id == messageContainerRect.GetComponent<MessageView>().Id);
                 }
             }
         }

@@ -67,11 +67,17 @@ namespace UnityEngine
 
         // A Windows Forms dialog puts its own context on the thread, and an await right after it posts
         // there. Unity's player pumps the thread's window messages; once Windows Forms is loaded, Frame does.
-        static Player() => AppDomain.CurrentDomain.AssemblyLoad += (s, e) =>
+        static Player()
         {
-            if (e.LoadedAssembly.GetName().Name == "System.Windows.Forms")
-                s_Pump = (Action)Delegate.CreateDelegate(typeof(Action), e.LoadedAssembly.GetType("System.Windows.Forms.Application").GetMethod("DoEvents", Type.EmptyTypes));
-        };
+            AppDomain.CurrentDomain.AssemblyLoad += (s, e) => Pump(e.LoadedAssembly);
+            Array.ForEach(AppDomain.CurrentDomain.GetAssemblies(), Pump);
+        }
+
+        private static void Pump(System.Reflection.Assembly a)
+        {
+            if (a.GetName().Name == "System.Windows.Forms")
+                s_Pump = (Action)Delegate.CreateDelegate(typeof(Action), a.GetType("System.Windows.Forms.Application").GetMethod("DoEvents", Type.EmptyTypes));
+        }
 
         private static void AdoptThread()
         {

@@ -71,7 +71,8 @@ namespace TMPro
             set => m_TextComponent = value;
         }
 
-        public bool isFocused => m_Focused;
+        // As TMP grants input in the frame after activation: a Tab that moves focus moves it once.
+        public bool isFocused => m_Focused && m_FocusFrame < Player.s_Frame;
 
         public UnityEvent<string> onValueChanged
         {
