@@ -119,27 +119,6 @@ public class ChatTests : IDisposable
         File.WriteAllBytes(Path.Combine(_dir, "clip.dib"), d);
     }
 
-    // Answers the next Windows Forms file dialog as a user does: types the name(s) and presses Enter.
-    static Thread Dialog(string names)
-    {
-        void Xdo(params string[] a)
-        {
-            var si = new ProcessStartInfo("xdotool") { UseShellExecute = false };
-            si.Arguments = string.Join(" ", a.Select(x => "\"" + x.Replace("\"", "\\\"") + "\""));
-            using var p = Process.Start(si);
-            if (!p.WaitForExit(20000)) p.Kill();
-        }
-        var t = new Thread(() =>
-        {
-            Xdo("search", "--sync", "--onlyvisible", "--name", "^File name:$");
-            Thread.Sleep(300);
-            Xdo("key", "ctrl+a");
-            Xdo("type", "--delay", "10", names);
-            Xdo("key", "Return");
-        }) { IsBackground = true };
-        t.Start();
-        return t;
-    }
 
     [DllImport("libc")] static extern int dup(int fd);
     [DllImport("libc")] static extern int dup2(int fd, int to);
@@ -209,7 +188,7 @@ public class ChatTests : IDisposable
     {
         Join();
         Open(0);
-        var dialog = Dialog("\"" + Png("r.png", 300, 200) + "\" \"" + Png("g.png", 200, 300) + "\"");
+        var dialog = Client.AnswerDialog("\"" + Png("r.png", 300, 200) + "\" \"" + Png("g.png", 200, 300) + "\"");
         Client.Run("click Canvas/Chat/Input/Background/AttachButton");
         dialog.Join();
         Client.Until(() => Count(Attached) == 2);
@@ -235,7 +214,7 @@ public class ChatTests : IDisposable
         Client.Run("click " + Viewer + "/Forward");
         Assert.Same(photos[1].Image.sprite, image.sprite);
         string jpg = Path.Combine(_dir, "saved.jpg");
-        dialog = Dialog(jpg);
+        dialog = Client.AnswerDialog(jpg);
         Client.Run("click " + Viewer + "/Save", "wait 0.3");
         dialog.Join();
         var saved = new Texture2D(2, 2);
@@ -421,7 +400,7 @@ public class ChatTests : IDisposable
         Assert.Equal((40, 30), (pasted.width, pasted.height));
         Assert.InRange(((Color32)pasted.GetPixel(5, 5)).b, 200, 240);
         string png = Path.Combine(_dir, "saved.png");
-        var dialog = Dialog(png);
+        var dialog = Client.AnswerDialog(png);
         Client.Run("click " + photo, "click " + Viewer + "/Save", "wait 0.3");
         dialog.Join();
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(png).Take(4));

@@ -81,26 +81,6 @@ public class FeatureTests : IDisposable
     static float[] Voice(string json) => JsonConvert.DeserializeObject<VoiceData>(json) is VoiceData v && v.audioBytes != null
         ? Enumerable.Range(0, v.audioBytes.Length / 4).Select(i => BitConverter.ToSingle(v.audioBytes, i * 4)).ToArray() : null;
 
-    // Answers the next file dialog as a user does: the path typed into it, then Enter.
-    static void Answer(string path)
-    {
-        Assert.True(File.Exists("/usr/bin/xdotool"), "xdotool drives the file dialog");
-        new Thread(() =>
-        {
-            for (int i = 0; i < 200 && Xdo("search --onlyvisible --name \"^File name:$\"") == ""; i++)
-                Thread.Sleep(100);
-            Xdo("type --delay 5 " + path);
-            Xdo("key Return");
-        }) { IsBackground = true }.Start();
-    }
-
-    static string Xdo(string args)
-    {
-        var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-        string o = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        return o.Trim();
-    }
 
     // A PNG: left half red, right half blue (top half green, bottom yellow when banner).
     static string Png(int w, int h, bool banner = false)
@@ -186,7 +166,7 @@ public class FeatureTests : IDisposable
         Client.Start(_server);
         Login(a);
         Client.Run("click " + Prof + "SettingsButton");
-        Answer(Png(400, 300));
+        Client.AnswerDialog(Png(400, 300));
         Client.Run("click Canvas/Settings/Window/Card/ChangeAvatar");
         Client.Until(() => On("Canvas/AvatarEditor"));
         var img = Client.Find<Image>("Canvas/AvatarEditor/Editor/Image");
@@ -204,7 +184,7 @@ public class FeatureTests : IDisposable
         Assert.InRange(red, 80, 88);
         Assert.True(t.GetPixel(t.width - 1, 50).b > 0.5f);
         Assert.Same(t, Client.Find<Image>("Canvas/Settings/Window/Card/Avatar").sprite.texture);
-        Answer(Png(800, 200, true));
+        Client.AnswerDialog(Png(800, 200, true));
         Client.Run("click Canvas/Settings/Window/Card/ChangeBanner");
         Client.Until(() => On("Canvas/BannerEditor"));
         Client.Run("click Canvas/BannerEditor/Save");

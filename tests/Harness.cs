@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -86,4 +89,26 @@ public static class Client
     }
 
     public static T Post<T>(ChatServer server, string path, params string[] fields) => JsonConvert.DeserializeObject<T>(Post(server, path, fields));
+
+    // Answers the next Windows Forms file dialog as a user does: types the name(s) and presses Enter.
+    public static Thread AnswerDialog(string names)
+    {
+        void Xdo(params string[] a)
+        {
+            var si = new ProcessStartInfo("xdotool") { UseShellExecute = false };
+            si.Arguments = string.Join(" ", a.Select(x => "\"" + x.Replace("\"", "\\\"") + "\""));
+            using var p = Process.Start(si);
+            if (!p.WaitForExit(20000)) p.Kill();
+        }
+        var t = new Thread(() =>
+        {
+            Xdo("search", "--sync", "--onlyvisible", "--name", "^File name:$");
+            Thread.Sleep(300);
+            Xdo("key", "ctrl+a");
+            Xdo("type", "--delay", "10", names);
+            Xdo("key", "Return");
+        }) { IsBackground = true };
+        t.Start();
+        return t;
+    }
 }
