@@ -129,17 +129,5 @@ namespace UnityEngine
             Record();
             return _clock == null ? 0 : (int)(_written % _clip.samples);
         }
-
-        public static bool IsRecording(string deviceName)
-        {
-            Record();
-            return _clock != null;
-        }
-
-        public static void End(string deviceName)
-        {
-            Record();
-            _clock = null;
-        }
     }
 }

@@ -277,13 +277,8 @@ namespace UnityEngine
                 routine.m_Done = true;
         }
 
-        public void StopAllCoroutines() => Player.StopCoroutines(this);
-
         public void InvokeRepeating(string methodName, float time, float repeatRate) =>
             Player.s_Invokes.Add(new Player.Invoker { owner = this, method = methodName, next = Time.time + time, rate = repeatRate });
-
-        public void CancelInvoke() => Player.s_Invokes.RemoveAll(i => ReferenceEquals(i.owner, this));
-        public void CancelInvoke(string methodName) => Player.s_Invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.method == methodName);
 
         internal void AwakeAndEnable()
         {

@@ -30,13 +30,11 @@ namespace UnityEngine
         private static readonly object s_Lock = new object();
         private static List<Event> s_Pending = new List<Event>();
         private static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>();
-        private static readonly HashSet<int> s_Buttons = new HashSet<int>();
 
         public static Vector3 mousePosition { get; private set; }
 
         public static bool GetKey(KeyCode key) => s_Keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Keys.Contains(key);
-        public static bool GetMouseButtonDown(int button) => s_Buttons.Contains(button);
 
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
 
@@ -47,7 +45,7 @@ namespace UnityEngine
                 s_Pending.Add(new Event { type = EventType.KeyDown, keyCode = key, control = control, shift = shift });
         }
 
-        // Stand-in only: a mouse button press during the next frame, also sent to OnGUI as MouseDown.
+        // Stand-in only: a mouse button press during the next frame, sent to OnGUI as MouseDown.
         public static void SimulateMouseDown(int button)
         {
             lock (s_Lock)
@@ -63,14 +61,10 @@ namespace UnityEngine
                 s_Pending = new List<Event>();
             }
             s_Keys.Clear();
-            s_Buttons.Clear();
             foreach (Event e in events)
             {
                 if (e.type == EventType.MouseDown)
-                {
-                    s_Buttons.Add(e.button);
                     continue;
-                }
                 s_Keys.Add(e.keyCode);
                 if (e.control)
                     s_Keys.Add(KeyCode.LeftControl);

@@ -23,7 +23,6 @@ namespace UnityEngine
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string value) => m_Name = value ?? "";
 
-        public int GetInstanceID() => m_Id;
 
         public static bool operator ==(Object a, Object b)
         {

@@ -50,14 +50,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => Values[key] = value;
 
-        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue;
-
-        public static void SetInt(string key, int value) => Values[key] = value.ToString();
-
-        public static void DeleteKey(string key) => Values.Remove(key);
-
-        public static void DeleteAll() => Values.Clear();
-
         public static void Save()
         {
             string dir = Path.GetDirectoryName(Path.GetFullPath(_filePath));

@@ -44,8 +44,6 @@ namespace TMPro
         [SerializeField] private string m_Text = "";
         [SerializeField] private TMP_Text m_TextComponent;
         [SerializeField] private UnityEvent<string> m_OnValueChanged = new UnityEvent<string>();
-        [SerializeField] private UnityEvent<string> m_OnEndEdit = new UnityEvent<string>();
-        [SerializeField] private UnityEvent<string> m_OnSubmit = new UnityEvent<string>();
         [NonSerialized] private bool m_Focused;
         [NonSerialized] private int m_FocusFrame;
 
@@ -80,17 +78,7 @@ namespace TMPro
             set => m_OnValueChanged = value;
         }
 
-        public UnityEvent<string> onEndEdit
-        {
-            get => m_OnEndEdit;
-            set => m_OnEndEdit = value;
-        }
 
-        public UnityEvent<string> onSubmit
-        {
-            get => m_OnSubmit;
-            set => m_OnSubmit = value;
-        }
 
         public override void OnPointerDown(UnityEngine.EventSystems.PointerEventData eventData)
         {
@@ -113,15 +101,13 @@ namespace TMPro
             if (!m_Focused)
                 return;
             m_Focused = false;
-            m_OnEndEdit.Invoke(m_Text);
         }
 
-        // Return in a focused field submits and ends the edit (not in the frame it was focused).
+        // Return in a focused field ends the edit (not in the frame it was focused).
         private void Update()
         {
             if (m_Focused && m_FocusFrame < Player.s_Frame && Input.GetKeyDown(KeyCode.Return))
             {
-                m_OnSubmit.Invoke(m_Text);
                 DeactivateInputField();
             }
         }

@@ -26,12 +26,6 @@ namespace UnityEngine
             set => m_LocalScale = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalEuler;
-            set => m_LocalEuler = value;
-        }
-
         public Vector3 lossyScale => (object)m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
         // World space is the root canvas's pixels (= screen pixels).
@@ -53,8 +47,6 @@ namespace UnityEngine
 
         // A snapshot: children may be moved or destroyed while iterating.
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
-
-        public Matrix4x4 localToWorldMatrix => Matrix4x4.TS(position, lossyScale);
 
         public Matrix4x4 worldToLocalMatrix
         {

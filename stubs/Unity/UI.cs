@@ -107,7 +107,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private RectTransform m_Viewport;
-        [SerializeField] private float m_ScrollSensitivity = 1f;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         [NonSerialized] private (float, float, float, float, float) m_Prev;
         [NonSerialized] private bool m_HasPrev, m_Dragging;
@@ -123,12 +122,6 @@ namespace UnityEngine.UI
         {
             get => m_Viewport;
             set => m_Viewport = value;
-        }
-
-        public float scrollSensitivity
-        {
-            get => m_ScrollSensitivity;
-            set => m_ScrollSensitivity = value;
         }
 
         public ScrollRectEvent onValueChanged
@@ -188,7 +181,7 @@ namespace UnityEngine.UI
         public virtual void OnScroll(PointerEventData data)
         {
             if (m_Content != null)
-                MoveTo(m_Content.anchoredPosition.y - data.scrollDelta.y * m_ScrollSensitivity);
+                MoveTo(m_Content.anchoredPosition.y - data.scrollDelta.y);
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
