@@ -10,19 +10,15 @@ public class AccountTests
 
     public AccountTests(ServerFixture fixture) => _server = fixture.Server;
 
-    static string Text(string path) => Client.Find<TMP_Text>(path).text;
-
-    static bool Shown(string path) => Client.Find(path).activeSelf;
-
     int Id((string name, string email, string password) u) =>
         Client.Post<UserData>(_server, "login", "email", u.email, "password", u.password).id_user;
 
     static void LoginRefused(string email, string password)
     {
         Client.Run("type Canvas/Login/Email " + email, "type Canvas/Login/Password " + password, "click Canvas/Login/LoginButton");
-        Client.Until(() => Text("Canvas/Login/Error") != "");
-        Assert.Equal("Неверная почта или пароль", Text("Canvas/Login/Error"));
-        Assert.True(Shown("Canvas/Login"));
+        Client.Until(() => Client.Text("Canvas/Login/Error") != "");
+        Assert.Equal("Неверная почта или пароль", Client.Text("Canvas/Login/Error"));
+        Assert.True(Client.Shown("Canvas/Login"));
     }
 
     [Fact]
@@ -35,8 +31,8 @@ public class AccountTests
         PlayerPrefs.SetString("password", user.password);
         PlayerPrefs.Save();
         Client.Start(_server, prefs);
-        Client.Until(() => !Shown("Canvas/Login"));
-        Assert.Equal(user.name, Text("Canvas/Sidebar/Profile/Username"));
+        Client.Until(() => !Client.Shown("Canvas/Login"));
+        Assert.Equal(user.name, Client.Text("Canvas/Sidebar/Profile/Username"));
     }
 
     [Fact]
@@ -51,12 +47,12 @@ public class AccountTests
 
         Assert.Equal(me.email, PlayerPrefs.GetString("email"));
         Assert.Equal(me.password, PlayerPrefs.GetString("password"));
-        Assert.Equal(me.name, Text("Canvas/Sidebar/Profile/Username"));
-        Assert.Equal(me.name, Text("Canvas/Settings/Window/Card/Username"));
-        Assert.Equal(me.email, Text("Canvas/Settings/Window/Account/Email"));
+        Assert.Equal(me.name, Client.Text("Canvas/Sidebar/Profile/Username"));
+        Assert.Equal(me.name, Client.Text("Canvas/Settings/Window/Card/Username"));
+        Assert.Equal(me.email, Client.Text("Canvas/Settings/Window/Account/Email"));
         Assert.Equal("Online", Client.Post<ConversationData[]>(_server, "friends", "id_user", Id(friend).ToString())[0].status);
         Assert.NotNull(Client.Find("Canvas/Sidebar/FriendList/Viewport/Content/" + friend.name));
-        Assert.Equal(asker.name, Text("Canvas/Friends/Requests/Scroll/Viewport/Content/0/Username"));
+        Assert.Equal(asker.name, Client.Text("Canvas/Friends/Requests/Scroll/Viewport/Content/0/Username"));
 
         // The spinner fades over the canvas, then returns to the hidden login panel.
         Assert.NotNull(Client.Find("Canvas/Loading"));
@@ -75,13 +71,13 @@ public class AccountTests
         Client.Start(_server);
         Client.Run("click Canvas/Login/RegisterLink", "type Canvas/Register/Email " + email, "type Canvas/Register/Username " + name,
             "type Canvas/Register/Password pw", "click Canvas/Register/ContinueButton");
-        Client.Until(() => Shown("Canvas/Register/VerifyCode"));
+        Client.Until(() => Client.Shown("Canvas/Register/VerifyCode"));
         Assert.Equal(_server.LastCode(email), Client.Find<RegisterUser>("Canvas/Register").verifyCode);
 
         Client.Run("type Canvas/Register/VerifyCode/Code " + _server.LastCode(email), "click Canvas/Register/VerifyCode/ConfirmButton");
-        Client.Until(() => !Shown("Canvas/Register"));
-        Assert.Equal(name, Text("Canvas/Sidebar/Profile/Username"));
-        Assert.Equal(email, Text("Canvas/Settings/Window/Account/Email"));
+        Client.Until(() => !Client.Shown("Canvas/Register"));
+        Assert.Equal(name, Client.Text("Canvas/Sidebar/Profile/Username"));
+        Assert.Equal(email, Client.Text("Canvas/Settings/Window/Account/Email"));
         Assert.Equal(email, PlayerPrefs.GetString("email"));
         Assert.Equal("pw", PlayerPrefs.GetString("password"));
         Assert.NotEqual(0, Client.Post<UserData>(_server, "login", "email", email, "password", "pw").id_user);
@@ -96,16 +92,16 @@ public class AccountTests
         Assert.Equal(user.email, Client.Find<TMP_InputField>("Canvas/ForgotPassword/Mail/Input").text);
 
         Client.Run("click Canvas/ForgotPassword/Mail/Button");
-        Client.Until(() => Shown("Canvas/ForgotPassword/VerifyCode"));
-        Assert.False(Shown("Canvas/ForgotPassword/Mail"));
+        Client.Until(() => Client.Shown("Canvas/ForgotPassword/VerifyCode"));
+        Assert.False(Client.Shown("Canvas/ForgotPassword/Mail"));
         Client.Run("type Canvas/ForgotPassword/VerifyCode/Input " + _server.LastCode(user.email), "click Canvas/ForgotPassword/VerifyCode/Button");
-        Assert.True(Shown("Canvas/ForgotPassword/ResetPassword"));
+        Assert.True(Client.Shown("Canvas/ForgotPassword/ResetPassword"));
         Client.Run("type Canvas/ForgotPassword/ResetPassword/Input new-pw", "click Canvas/ForgotPassword/ResetPassword/Button");
-        Client.Until(() => !Shown("Canvas/ForgotPassword"));
+        Client.Until(() => !Client.Shown("Canvas/ForgotPassword"));
 
         LoginRefused(user.email, user.password);
         Client.Login(user.email, "new-pw");
-        Assert.Equal(user.name, Text("Canvas/Sidebar/Profile/Username"));
+        Assert.Equal(user.name, Client.Text("Canvas/Sidebar/Profile/Username"));
     }
 
     [Fact]
@@ -115,7 +111,7 @@ public class AccountTests
         Client.Start(_server);
         LoginRefused(user.email, "wrong");
         Player.RunFor(0.5f);
-        Assert.Equal("", Text("Canvas/Sidebar/Profile/Username"));
+        Assert.Equal("", Client.Text("Canvas/Sidebar/Profile/Username"));
         Assert.Equal(0, Client.Find("Canvas/Sidebar/FriendList/Viewport/Content").transform.childCount);
         Assert.False(Client.Find("Canvas/Login/Loading").activeSelf);
         Assert.False(PlayerPrefs.HasKey("password"));
@@ -131,18 +127,18 @@ public class AccountTests
         foreach (var (n, e, reason) in new[] { (user.name, email, "Это имя пользователя уже занято"), (name, user.email, "Эта почта уже зарегистрирована") })
         {
             Client.Run("type Canvas/Register/Email " + e, "type Canvas/Register/Username " + n, "click Canvas/Register/ContinueButton");
-            Client.Until(() => Text("Canvas/Register/Error") == reason);
-            Assert.False(Shown("Canvas/Register/VerifyCode"));
+            Client.Until(() => Client.Text("Canvas/Register/Error") == reason);
+            Assert.False(Client.Shown("Canvas/Register/VerifyCode"));
         }
 
         Client.Run("type Canvas/Register/Email " + email, "click Canvas/Register/ContinueButton");
-        Client.Until(() => Shown("Canvas/Register/VerifyCode"));
+        Client.Until(() => Client.Shown("Canvas/Register/VerifyCode"));
         foreach (var (code, reason) in new[] { ("", "Пустое поле"), (_server.LastCode(email) + "1", "Неверный код") })
         {
             Client.Run("type Canvas/Register/VerifyCode/Code " + code, "click Canvas/Register/VerifyCode/ConfirmButton");
             Player.RunFor(0.3f);
-            Assert.Equal(reason, Text("Canvas/Register/Error"));
-            Assert.True(Shown("Canvas/Register"));
+            Assert.Equal(reason, Client.Text("Canvas/Register/Error"));
+            Assert.True(Client.Shown("Canvas/Register"));
         }
         Assert.Equal(0, Client.Post<UserData>(_server, "login", "email", email, "password", "pw").id_user);
     }
@@ -156,14 +152,14 @@ public class AccountTests
         foreach (var (email, reason) in new[] { ("", "Пустое поле"), ("nobody-" + user.email, "Пользователя с такой электронной почтой нет") })
         {
             Client.Run("type Canvas/ForgotPassword/Mail/Input " + email, "click Canvas/ForgotPassword/Mail/Button");
-            Client.Until(() => Text("Canvas/ForgotPassword/Error") == reason);
-            Assert.False(Shown("Canvas/ForgotPassword/VerifyCode"));
+            Client.Until(() => Client.Text("Canvas/ForgotPassword/Error") == reason);
+            Assert.False(Client.Shown("Canvas/ForgotPassword/VerifyCode"));
         }
 
         Client.Run("type Canvas/ForgotPassword/Mail/Input " + user.email, "click Canvas/ForgotPassword/Mail/Button");
-        Client.Until(() => Shown("Canvas/ForgotPassword/VerifyCode"));
+        Client.Until(() => Client.Shown("Canvas/ForgotPassword/VerifyCode"));
         Client.Run("type Canvas/ForgotPassword/VerifyCode/Input " + _server.LastCode(user.email) + "1", "click Canvas/ForgotPassword/VerifyCode/Button");
-        Assert.Equal("Неверный код", Text("Canvas/ForgotPassword/Error"));
-        Assert.False(Shown("Canvas/ForgotPassword/ResetPassword"));
+        Assert.Equal("Неверный код", Client.Text("Canvas/ForgotPassword/Error"));
+        Assert.False(Client.Shown("Canvas/ForgotPassword/ResetPassword"));
     }
 }

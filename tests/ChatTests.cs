@@ -78,11 +78,10 @@ public class ChatTests : IDisposable
         Client.Login(_a.name + "@x.com", "pw");
         G.ChatView.Limit = limit;
         Client.Run("click Canvas/Sidebar/FriendList/Viewport/Content/0");
-        Client.Until(() => Client.Find<DiscussionView>("Canvas/Sidebar/FriendList/Viewport/Content/0").ChatMessages != null && !G.ChatView.IsLoading && Count(Msgs) == count);
+        Client.Until(() => Client.Find<DiscussionView>("Canvas/Sidebar/FriendList/Viewport/Content/0").ChatMessages != null && !G.ChatView.IsLoading && Client.Count(Msgs) == count);
         Client.Run("wait 0.1");
     }
 
-    static int Count(string path) => Client.Find(path).transform.childCount;
     static MessageView Msg(int i) => Client.Find<MessageView>(Msgs + "/" + i);
     static IEnumerable<MessageView> Views() => G.ChatView.Content.Cast<Transform>().Select(t => t.GetComponent<MessageView>());
     static string[] Texts() => Views().Select(v => v.Message.text).ToArray();
@@ -146,7 +145,7 @@ public class ChatTests : IDisposable
         Assert.Equal(Enumerable.Range(6, 15).Select(i => (i - 1) % 3 == 0 || i == 6 || i == 20), Heads());
         Assert.Equal("m18", Msg(14).AnswerView.Message.text);
         Client.Run("scroll Canvas/Chat/Messages 100000");
-        Client.Until(() => Count(Msgs) == 20 && !G.ChatView.IsMoreLoading);
+        Client.Until(() => Client.Count(Msgs) == 20 && !G.ChatView.IsMoreLoading);
         Client.Run("wait 0.6");
         Assert.Equal(Enumerable.Range(1, 20).Select(i => "m" + i), Texts());
         Assert.Equal(Enumerable.Range(1, 20).Select(i => (i - 1) % 3 == 0 || i == 6 || i == 20), Heads());
@@ -157,7 +156,7 @@ public class ChatTests : IDisposable
         Client.Run("click Canvas/Chat/Messages/ScrollDown", "wait 0.7");
         Assert.Equal(0f, move.ScrollRect.verticalNormalizedPosition, 2);
         Assert.Equal(0f, move.Image.color.a, 2);
-        Assert.Equal(20, Count(Msgs));
+        Assert.Equal(20, Client.Count(Msgs));
     }
 
     [Fact]
@@ -168,12 +167,12 @@ public class ChatTests : IDisposable
         string output = Stdout(() =>
         {
             Client.Run("type " + Field + " hello", "key Return");
-            Client.Until(() => Count(Msgs) == 1);
+            Client.Until(() => Client.Count(Msgs) == 1);
             Assert.Equal("", Client.Find<TMP_InputField>(Field).text);
             Client.Run("type " + Field + " again", "click " + Send);
-            Client.Until(() => Count(Msgs) == 2);
+            Client.Until(() => Client.Count(Msgs) == 2);
             Post(_b, "hi a");
-            Client.Until(() => Count(Msgs) == 3);
+            Client.Until(() => Client.Count(Msgs) == 3);
             Client.Run("type " + Field + " ", "key Return", "wait 0.3");
         });
         Assert.Equal(new[] { "hello", "again", "hi a" }, Texts());
@@ -191,12 +190,12 @@ public class ChatTests : IDisposable
         var dialog = Client.AnswerDialog("\"" + Png("r.png", 300, 200) + "\" \"" + Png("g.png", 200, 300) + "\"");
         Client.Run("click Canvas/Chat/Input/Background/AttachButton");
         dialog.Join();
-        Client.Until(() => Count(Attached) == 2);
+        Client.Until(() => Client.Count(Attached) == 2);
         Clip(160, 120, 0, 220, 230);
         Client.Run("type " + Field + " photos", "key V ctrl");
         Assert.Equal(new[] { 300f, 200f, 160f }, G.ChatView.ListImageInChat.AttachedImageViews.Select(v => v.Image.sprite.rect.width));
         Client.Run("click " + Attached + "/1/ButtonDelete", "click " + Send);
-        Client.Until(() => Count(Msgs) == 1 && Msg(0).ImageGrid.MessageImagesView.Count == 2);
+        Client.Until(() => Client.Count(Msgs) == 1 && Msg(0).ImageGrid.MessageImagesView.Count == 2);
         Assert.False(Client.Find("Canvas/Chat/Input/AttachedImages").activeSelf);
         var sent = Got(o => (string)o["message"] == "photos", 1)[0];
         Assert.Equal(new[] { "300x200", "160x120" }, sent["base64Images"].Select(i => (string)i["resolution"]));
@@ -244,12 +243,12 @@ public class ChatTests : IDisposable
         Client.Run("key Escape");
         Assert.False(Client.Find("Canvas/Chat/Input/AnswerPanel").activeSelf);
         Client.Run("exit " + Msgs + "/0 Canvas/Chat", "enter " + Msgs + "/0", "click Canvas/HintAction/Answer", "type " + Field + " yes", "key Return");
-        Client.Until(() => Count(Msgs) == 4);
+        Client.Until(() => Client.Count(Msgs) == 4);
         Assert.Equal((true, _b.name, "first"), (Msg(3).AnswerView.Panel.gameObject.activeSelf, Msg(3).AnswerView.Username.text, Msg(3).AnswerView.Message.text));
         Assert.Equal("first", (string)Got(o => (string)o["message"] == "yes", 1)[0]["answerMessage"]["text"]);
 
         Client.Run("enter " + Msgs + "/1", "rclick " + Msgs + "/1", "click Canvas/AnotherAction/DeleteItem", "click Canvas/AnotherAction/Warning/Delete");
-        Client.Until(() => Count(Msgs) == 3);
+        Client.Until(() => Client.Count(Msgs) == 3);
         Assert.Equal(new[] { "first", "third", "yes" }, Texts());
         Assert.Equal(1, (int)Got(o => (string)o["IsDelete"] == "DELETE", 1)[0]["Id"]);
         Assert.True(SpinWait.SpinUntil(() => History().Length == 3, 5000));
@@ -289,7 +288,7 @@ public class ChatTests : IDisposable
         Assert.Equal("b", G.WebConnection.CurrentUsername);
         // An older page comes newest first and goes on top.
         G.ChatView.StartCoroutine(G.ChatView.LoadMoreMessages(new[] { M("a", "09:59"), M("a", "09:58", true), M("a", "09:57"), M("a", "09:50"), M("b", "09:49"), M("b", "09:48") }));
-        Client.Until(() => Count(Msgs) == 12);
+        Client.Until(() => Client.Count(Msgs) == 12);
         Client.Run("wait 0.1");
         Assert.Equal(new[] { "09:48", "09:49", "09:50", "09:57", "09:58", "09:59", "10:00" }, Texts().Take(7));
         Assert.Equal(new[] { true, false, true, true, true, false, true }, Heads().Take(7));
@@ -302,12 +301,12 @@ public class ChatTests : IDisposable
         Post(_b, "q");
         Open(1);
         Client.Run("enter " + Msgs + "/0", "click Canvas/HintAction/Answer", "key Escape", "type " + Field + " plain", "key Return");
-        Client.Until(() => Count(Msgs) == 2);
+        Client.Until(() => Client.Count(Msgs) == 2);
         Client.Run("exit " + Msgs + "/0 Canvas/Chat", "enter " + Msgs + "/0", "click Canvas/HintAction/Answer", "type " + Field + " reply", "key Return");
-        Client.Until(() => Count(Msgs) == 3);
+        Client.Until(() => Client.Count(Msgs) == 3);
         Assert.False(Client.Find("Canvas/Chat/Input/AnswerPanel").activeSelf);
         Client.Run("type " + Field + " after", "key Return");
-        Client.Until(() => Count(Msgs) == 4);
+        Client.Until(() => Client.Count(Msgs) == 4);
         Assert.Equal(new[] { null, null, "q", null }, History().Select(m => m.answerMessage.text));
     }
 
@@ -318,9 +317,9 @@ public class ChatTests : IDisposable
         Join();
         Open(2, 2);
         G.ChatView.LoadMoreMessage();
-        Client.Until(() => Count(Msgs) == 4 && !G.ChatView.IsMoreLoading);
+        Client.Until(() => Client.Count(Msgs) == 4 && !G.ChatView.IsMoreLoading);
         Client.Run("type " + Field + " mine", "key Return");
-        Client.Until(() => Count(Msgs) == 5);
+        Client.Until(() => Client.Count(Msgs) == 5);
         Client.Run("wait 0.1");
         float y1 = Msg(1).transform.localPosition.y;
         Client.Post(_server, "delete", "id", History()[1].id + "");
@@ -329,7 +328,7 @@ public class ChatTests : IDisposable
         Client.Run("wait 0.1");
         Assert.Equal(y1, Msg(1).transform.localPosition.y, 2);
         Client.Run("enter " + Msgs + "/3", "rclick " + Msgs + "/3", "click Canvas/AnotherAction/DeleteItem", "click Canvas/AnotherAction/Warning/Delete");
-        Client.Until(() => Count(Msgs) == 3);
+        Client.Until(() => Client.Count(Msgs) == 3);
         Assert.Equal(new[] { 1, 3 }, Got(o => (string)o["IsDelete"] == "DELETE", 2).Select(o => (int)o["Id"]));
         Assert.Equal(new[] { "d2", "d3" }, Client.Find<DiscussionView>("Canvas/Sidebar/FriendList/Viewport/Content/0").ChatMessages.Select(m => m.text));
         Assert.True(SpinWait.SpinUntil(() => History().Length == 3, 5000));
@@ -387,7 +386,7 @@ public class ChatTests : IDisposable
         G.ChatView.ListImageInChat.gameObject.SetActive(true);
         G.ChatView.ListImageInChat.AddImage(Solid(40, 30, new Color32(20, 120, 220, 255)), 200, 150, new Vector2Int(40, 30));
         Client.Run("click " + Send);
-        Client.Until(() => Count(Msgs) == 1 && Msg(0).ImageGrid.MessageImagesView.Count == 1);
+        Client.Until(() => Client.Count(Msgs) == 1 && Msg(0).ImageGrid.MessageImagesView.Count == 1);
         string photo = Msgs + "/0/Photos/Content/0";
         Client.Run("enter " + photo, "rclick " + photo, "click Canvas/AnotherAction/Copy", "wait 0.3");
         Assert.Equal("Изображение скопировано!", Client.Find<TMP_Text>("Canvas/MessageBox(Clone)/Text").text);

@@ -45,6 +45,19 @@ public class FeatureTests : IDisposable
     static void Login((int id, string name) u) => Client.Login(u.name + "@x.com", "pw");
 
     // A fresh client logged in as a (again after a logout when again), with the chat of the friend named open.
+    // a, with friends b and c, in the chat with b, the group picker opened.
+    ((int id, string name), (int id, string name), (int id, string name)) GroupPicker()
+    {
+        var a = User("a");
+        var b = User("b");
+        var c = User("c");
+        Befriend(a, b);
+        Befriend(a, c);
+        Open(a, b.name);
+        Client.Run("click Canvas/Chat/Header/CreateGroupButton");
+        return (a, b, c);
+    }
+
     void Open((int id, string name) a, string friend, bool again = false)
     {
         Client.Start(_server);
@@ -72,10 +85,6 @@ public class FeatureTests : IDisposable
         return q;
     }
 
-    static string Text(string path) => Client.Find<TMP_Text>(path).text;
-
-    static bool On(string path) => Client.Find(path).activeSelf;
-
     static string Icon(string path) => Client.Find<Image>(path).sprite.name;
 
     static float[] Voice(string json) => JsonConvert.DeserializeObject<VoiceData>(json) is VoiceData v && v.audioBytes != null
@@ -102,38 +111,32 @@ public class FeatureTests : IDisposable
         Open(a, b.name, true);
         string btn = "Canvas/Chat/Input/Background/EmojiButton", e0 = "Canvas/Chat/Emoji/Scroll/Viewport/Content/0/Content/0";
         Client.Run("enter " + btn);
-        Assert.True(On("Canvas/Chat/Emoji"));
+        Assert.True(Client.Shown("Canvas/Chat/Emoji"));
         Client.Run("enter " + e0);
         Player.RunFor(0.2f);
-        Assert.True(On("Canvas/Chat/Emoji") && On(e0 + "/Highlight"));
+        Assert.True(Client.Shown("Canvas/Chat/Emoji") && Client.Shown(e0 + "/Highlight"));
         Client.Run("click " + e0, "click " + e0);
         Assert.Equal("<sprite name=emoji_sprite1_0><sprite name=emoji_sprite1_0>", Client.Find<TMP_InputField>(Msg).text);
         Client.Run("exit " + e0);
         Player.RunFor(0.9f);
-        Assert.False(On("Canvas/Chat/Emoji") || On(e0 + "/Highlight"));
+        Assert.False(Client.Shown("Canvas/Chat/Emoji") || Client.Shown(e0 + "/Highlight"));
         Client.Run("enter " + btn, "exit " + btn);
         Player.RunFor(0.2f);
-        Assert.False(On("Canvas/Chat/Emoji"));
+        Assert.False(Client.Shown("Canvas/Chat/Emoji"));
         Assert.Equal(new[] { "\\U0001F600", "\\U0001F602", "\\U0001F44D", "\\U00002764" }, GetTextMeshProCharacterCodes.GetCharacterCodes());
     }
 
     [Fact]
     public void GroupOfPickedFriendsIsCreatedAndOpensWithItsMembers()
     {
-        var a = User("a");
-        var b = User("b");
-        var c = User("c");
-        Befriend(a, b);
-        Befriend(a, c);
-        Open(a, b.name);
-        Client.Run("click Canvas/Chat/Header/CreateGroupButton");
-        Assert.True(On(Cg + "Panel") && On(Cg + "Content"));
-        Assert.Equal(new[] { b.name, c.name }, Enumerable.Range(0, 2).Select(i => Text(Picks + i + "/Username")));
-        Assert.True(On(Picks + "0/Check") && !Client.Find<Button>(Picks + "0").interactable);
+        var (a, b, c) = GroupPicker();
+        Assert.True(Client.Shown(Cg + "Panel") && Client.Shown(Cg + "Content"));
+        Assert.Equal(new[] { b.name, c.name }, Enumerable.Range(0, 2).Select(i => Client.Text(Picks + i + "/Username")));
+        Assert.True(Client.Shown(Picks + "0/Check") && !Client.Find<Button>(Picks + "0").interactable);
         Client.Run("click " + Picks + "1", "click " + Cg + "Content/CreateButton");
-        Assert.False(On(Cg + "Content") || On(Cg + "Content/Hint"));
+        Assert.False(Client.Shown(Cg + "Content") || Client.Shown(Cg + "Content/Hint"));
         int group = Client.Post<ConversationData[]>(_server, "groups", "idUser", c.id + "").Single().idChat;
-        Client.Until(() => On("Canvas/Sidebar/GroupList") && MessageSender.CurrentId == group && Text("Canvas/Chat/Members/Title") == "Участники - 3");
+        Client.Until(() => Client.Shown("Canvas/Sidebar/GroupList") && MessageSender.CurrentId == group && Client.Text("Canvas/Chat/Members/Title") == "Участники - 3");
         Client.Until(() => Client.Find("Canvas/Chat/Members/Scroll/Viewport/Content").transform.childCount == 3);
         Assert.Equal($"{a.name}, {b.name}, {c.name}", Client.Find<DiscussionView>("Canvas/Sidebar/GroupList/Viewport/Content/0").FullUsername);
     }
@@ -141,21 +144,16 @@ public class FeatureTests : IDisposable
     [Fact]
     public void GroupNeedsTwoPicksAndHideKeepsOnlyTheLockedPick()
     {
-        var a = User("a");
-        var b = User("b");
-        var c = User("c");
-        Befriend(a, b);
-        Befriend(a, c);
-        Open(a, b.name);
-        Client.Run("click Canvas/Chat/Header/CreateGroupButton", "click " + Picks + "1", "click " + Picks + "1", "click " + Cg + "Content/CreateButton");
-        Assert.True(On(Cg + "Content/Hint") && On(Cg + "Content") && !On(Picks + "1/Check"));
+        var (a, _, _) = GroupPicker();
+        Client.Run("click " + Picks + "1", "click " + Picks + "1", "click " + Cg + "Content/CreateButton");
+        Assert.True(Client.Shown(Cg + "Content/Hint") && Client.Shown(Cg + "Content") && !Client.Shown(Picks + "1/Check"));
         Player.RunFor(0.5f);
         Assert.Empty(Client.Post<ConversationData[]>(_server, "groups", "idUser", a.id + ""));
         Client.Run("click " + Picks + "1", "click " + Cg + "Content/CancelButton");
-        Assert.False(On(Cg + "Panel") || On(Cg + "Content") || On(Picks + "1/Check"));
-        Assert.True(On(Picks + "0/Check"));
+        Assert.False(Client.Shown(Cg + "Panel") || Client.Shown(Cg + "Content") || Client.Shown(Picks + "1/Check"));
+        Assert.True(Client.Shown(Picks + "0/Check"));
         Client.Run("click Canvas/Chat/Header/CreateGroupButton", "click " + Cg + "Panel");
-        Assert.False(On(Cg + "Panel") || On(Cg + "Content") || On(Picks + "0/Check"));
+        Assert.False(Client.Shown(Cg + "Panel") || Client.Shown(Cg + "Content") || Client.Shown(Picks + "0/Check"));
         Assert.True(Client.Find<Button>(Picks + "0").interactable);
     }
 
@@ -168,7 +166,7 @@ public class FeatureTests : IDisposable
         Client.Run("click " + Prof + "SettingsButton");
         Client.AnswerDialog(Png(400, 300));
         Client.Run("click Canvas/Settings/Window/Card/ChangeAvatar");
-        Client.Until(() => On("Canvas/AvatarEditor"));
+        Client.Until(() => Client.Shown("Canvas/AvatarEditor"));
         var img = Client.Find<Image>("Canvas/AvatarEditor/Editor/Image");
         Assert.Equal(new Vector2(800, 600), img.rectTransform.sizeDelta);
         string zoom = "scroll Canvas/AvatarEditor/Editor/Image 5", drag = "drag Canvas/AvatarEditor/Editor/Image 100 0";
@@ -177,7 +175,7 @@ public class FeatureTests : IDisposable
         Client.Run("click Canvas/AvatarEditor/Reset");
         Assert.Equal((1f, Vector2.zero), (img.transform.localScale.x, img.rectTransform.anchoredPosition));
         Client.Run(zoom, drag, "click Canvas/AvatarEditor/Save");
-        Assert.False(On("Canvas/AvatarEditor") || img.sprite != null);
+        Assert.False(Client.Shown("Canvas/AvatarEditor") || img.sprite != null);
         Client.Until(() => Client.Find<Image>(Prof + "Avatar").sprite.rect.height == 100);
         var t = Client.Find<Image>(Prof + "Avatar").sprite.texture;
         int red = Enumerable.Range(0, t.width).Count(x => t.GetPixel(x, 50).r > 0.5f);
@@ -186,7 +184,7 @@ public class FeatureTests : IDisposable
         Assert.Same(t, Client.Find<Image>("Canvas/Settings/Window/Card/Avatar").sprite.texture);
         Client.AnswerDialog(Png(800, 200, true));
         Client.Run("click Canvas/Settings/Window/Card/ChangeBanner");
-        Client.Until(() => On("Canvas/BannerEditor"));
+        Client.Until(() => Client.Shown("Canvas/BannerEditor"));
         Client.Run("click Canvas/BannerEditor/Save");
         Client.Until(() => Client.Find<Image>("Canvas/Settings/Window/Card/Banner").sprite != null);
         var banner = Client.Find<Image>("Canvas/Settings/Window/Card/Banner").sprite.rect;
@@ -259,13 +257,13 @@ public class FeatureTests : IDisposable
         Login(a);
         string email = a.name + "@x.com";
         Client.Run("click " + Prof + "SettingsButton");
-        Assert.Equal((new string('*', email.Length), "Показать"), (Text(Acc + "Email"), Text(Acc + "ShowEmail/Text")));
+        Assert.Equal((new string('*', email.Length), "Показать"), (Client.Text(Acc + "Email"), Client.Text(Acc + "ShowEmail/Text")));
         Client.Run("click " + Acc + "ShowEmail");
-        Assert.Equal((email, "Скрыть"), (Text(Acc + "Email"), Text(Acc + "ShowEmail/Text")));
+        Assert.Equal((email, "Скрыть"), (Client.Text(Acc + "Email"), Client.Text(Acc + "ShowEmail/Text")));
         Client.Run("click " + Acc + "ShowEmail");
-        Assert.Equal(new string('*', email.Length), Text(Acc + "Email"));
+        Assert.Equal(new string('*', email.Length), Client.Text(Acc + "Email"));
         Client.Run("key Escape");
-        Assert.False(On("Canvas/Settings"));
+        Assert.False(Client.Shown("Canvas/Settings"));
     }
 
     [Fact]
@@ -276,13 +274,13 @@ public class FeatureTests : IDisposable
         Client.Start(_server);
         Login(a);
         Client.Run("click " + Prof + "SettingsButton", "click " + Acc + "ShowEmail", "key Escape", "click " + Prof + "SettingsButton");
-        Assert.Equal((new string('*', a.name.Length + 6), "Показать"), (Text(Acc + "Email"), Text(Acc + "ShowEmail/Text")));
+        Assert.Equal((new string('*', a.name.Length + 6), "Показать"), (Client.Text(Acc + "Email"), Client.Text(Acc + "ShowEmail/Text")));
         Client.Run("key Escape", "rclick Canvas/Sidebar/Profile", "click Canvas/Sidebar/ProfileMenu/Logout");
         Login(b);
         Client.Run("click " + Prof + "SettingsButton");
-        Assert.Equal(new string('*', b.name.Length + 6), Text(Acc + "Email"));
+        Assert.Equal(new string('*', b.name.Length + 6), Client.Text(Acc + "Email"));
         Client.Run("click " + Acc + "ShowEmail");
-        Assert.Equal(b.name + "@x.com", Text(Acc + "Email"));
+        Assert.Equal(b.name + "@x.com", Client.Text(Acc + "Email"));
     }
 
     [Fact]
@@ -293,10 +291,10 @@ public class FeatureTests : IDisposable
         Client.Start(_server);
         Login(a);
         Client.Run("type Canvas/Sidebar/Search zzz", "click " + Prof + "SettingsButton");
-        Assert.True(On("Canvas/Sidebar/FriendNotFound") && On("Canvas/Settings") && !On("Canvas/Login"));
+        Assert.True(Client.Shown("Canvas/Sidebar/FriendNotFound") && Client.Shown("Canvas/Settings") && !Client.Shown("Canvas/Login"));
         Client.Run("click Canvas/Settings/Window/Logout");
-        Assert.True(On("Canvas/Login") && On("Canvas/Friends"));
-        Assert.False(On("Canvas/Settings") || On("Canvas/Sidebar/FriendNotFound") || On("Canvas/Chat"));
+        Assert.True(Client.Shown("Canvas/Login") && Client.Shown("Canvas/Friends"));
+        Assert.False(Client.Shown("Canvas/Settings") || Client.Shown("Canvas/Sidebar/FriendNotFound") || Client.Shown("Canvas/Chat"));
         Assert.Equal(("", ""), (Client.Find<TMP_InputField>("Canvas/Sidebar/Search").text, Client.Find<TMP_InputField>("Canvas/Login/Email").text));
     }
 
@@ -336,11 +334,11 @@ public class FeatureTests : IDisposable
         Client.Run("click " + tabs + "All");
         Assert.Equal((online.ExitColor, online.GetComponent<TextInteractive>().ExitColor), (online.Image.color, Client.Find<TMP_Text>(tabs + "Online/Text").color));
         Client.Run("rclick Canvas/Sidebar/Profile");
-        Assert.True(On("Canvas/Sidebar/ProfileMenu"));
+        Assert.True(Client.Shown("Canvas/Sidebar/ProfileMenu"));
         Client.Run("click Canvas/Sidebar/Profile");
-        Assert.False(On("Canvas/Sidebar/ProfileMenu"));
+        Assert.False(Client.Shown("Canvas/Sidebar/ProfileMenu"));
         Client.Run("rclick Canvas/Sidebar/Profile", "click Canvas/Sidebar/ProfileMenu/Settings");
-        Assert.True(On("Canvas/Settings") && !On("Canvas/Sidebar/ProfileMenu"));
+        Assert.True(Client.Shown("Canvas/Settings") && !Client.Shown("Canvas/Sidebar/ProfileMenu"));
         Client.Run("key Escape", "enter " + Prof + "SettingsButton");
         Player.RunFor(0.3f);
         var hint = Client.Find<Image>(Prof + "SettingsButton/Hint");
@@ -360,7 +358,7 @@ public class FeatureTests : IDisposable
         Assert.True(copy.color.a < 0.01f);
 
         Client.Run("click " + Friends + b.name);
-        Client.Until(() => On("Canvas/Chat"));
+        Client.Until(() => Client.Shown("Canvas/Chat"));
         var content = Client.Find<RectTransform>("Canvas/Chat/Messages/Viewport/Content");
         content.sizeDelta = new Vector2(content.sizeDelta.x, 3000);
         Vector2 at = content.anchoredPosition;

@@ -47,10 +47,6 @@ public class FriendTests : IDisposable
         return Client.Post<ConversationData[]>(_server, "applyFriend", "id_user", to.id.ToString(), "friend", from.name);
     }
 
-    static string Text(string path) => Client.Find<TMPro.TMP_Text>(path).text;
-
-    static int Count(string path) => Client.Find(path).transform.childCount;
-
     static void Poll(Func<bool> done) => Assert.True(System.Threading.SpinWait.SpinUntil(done, 5000));
 
     string Requests(int id) => Client.Post(_server, "requests", "id_user", id.ToString());
@@ -62,13 +58,13 @@ public class FriendTests : IDisposable
         var b = User("b");
         Login(a);
         Client.Run("click Canvas/Friends/Header/AddFriend", "type Canvas/Friends/Search/Input " + b.name);
-        Client.Until(() => Count(Results) == 1);
-        Assert.Equal(b.name, Text(Results + "/0/Username"));
-        Assert.Equal("", Text(Results + "/0/Status"));
+        Client.Until(() => Client.Count(Results) == 1);
+        Assert.Equal(b.name, Client.Text(Results + "/0/Username"));
+        Assert.Equal("", Client.Text(Results + "/0/Status"));
         Assert.Equal(64, Client.Find<UnityEngine.UI.Image>(Results + "/0/Avatar").sprite.rect.width);
         Client.Run("click " + Results + "/0/AddButton");
         Client.Until(() => Client.Find("Canvas/Friends/Search/MessageBox(Clone)") != null);
-        Assert.Equal("Заявка отправлена успешно", Text("Canvas/Friends/Search/MessageBox(Clone)/Text"));
+        Assert.Equal("Заявка отправлена успешно", Client.Text("Canvas/Friends/Search/MessageBox(Clone)/Text"));
         var request = JsonConvert.DeserializeObject<FriendRequestData[]>(Requests(b.id)).Single();
         Assert.Equal((a.name, "incoming"), (request.Username, request.Type));
     }
@@ -84,19 +80,19 @@ public class FriendTests : IDisposable
         Client.Post(_server, "addFriend", "id_user", c.id.ToString(), "friend", a.name);
         Login(a);
         Client.Run("click Canvas/Friends/Header/AddFriend", "type Canvas/Friends/Search/Input " + _prefix);
-        Client.Until(() => Count(Results) == 3);
+        Client.Until(() => Client.Count(Results) == 3);
         Assert.Equal(new[] { "Этот пользователь уже Вам друг", "Этот пользователь находится во вкладке 'Ожидание'", "" },
-            Enumerable.Range(0, 3).Select(i => Text(Results + "/" + i + "/Status")));
+            Enumerable.Range(0, 3).Select(i => Client.Text(Results + "/" + i + "/Status")));
         Client.Run("type Canvas/Friends/Search/Input " + a.name, "wait 0.1");
-        Assert.Equal(0, Count(Results));
+        Assert.Equal(0, Client.Count(Results));
         Client.Run("wait 1.1", "type Canvas/Friends/Search/Input " + _prefix);
-        Client.Until(() => Count(Results) == 3);
+        Client.Until(() => Client.Count(Results) == 3);
         Client.Run("type Canvas/Friends/Search/Input ", "wait 0.1");
-        Assert.Equal(0, Count(Results));
+        Assert.Equal(0, Client.Count(Results));
         Client.Run("type Canvas/Friends/Search/Input zz" + _prefix, "click Canvas/Friends/Search/SearchButton");
         Client.Until(() => Client.Find("Canvas/Friends/Search/UserNotFound").activeSelf);
-        Assert.Equal("Пользователь не найден", Text("Canvas/Friends/Search/UserNotFound"));
-        Assert.Equal(0, Count(Results));
+        Assert.Equal("Пользователь не найден", Client.Text("Canvas/Friends/Search/UserNotFound"));
+        Assert.Equal(0, Client.Count(Results));
     }
 
     [Fact]
@@ -110,13 +106,13 @@ public class FriendTests : IDisposable
         Client.Post(_server, "addFriend", "id_user", b.id.ToString(), "friend", a.name);
         Poll(() => Requests(a.id).Contains("Online"));
         Client.Run("click Canvas/Friends/Header/Pending");
-        Client.Until(() => Count(Rows) == 1);
+        Client.Until(() => Client.Count(Rows) == 1);
         Assert.False(Client.Find("Canvas/Friends/Requests/NoRequests").activeSelf);
         var row = Client.Find<WaitingUsersView>(Rows + "/0");
         Assert.Equal((b.name, "Входящий запрос дружбы"), (row.Username.text, row.Status.text));
         Assert.Equal(Color.green, row.StateStatus.color);
         Client.Run("click " + Rows + "/0/ApplyFriend");
-        Client.Until(() => Count(Rows) == 0 && Count(FriendRows) == 1 && !_received.IsEmpty);
+        Client.Until(() => Client.Count(Rows) == 0 && Client.Count(FriendRows) == 1 && !_received.IsEmpty);
         Assert.Equal(b.name, Client.Find<DiscussionView>(FriendRows + "/0").FullUsername);
         var relayed = JsonConvert.DeserializeObject<ConversationData>(_received.Single());
         Assert.Equal((a.name, "APPLYFRIEND"), (relayed.name, relayed.nameToSend));
@@ -134,8 +130,8 @@ public class FriendTests : IDisposable
         Client.Post(_server, "addFriend", "id_user", c.id.ToString(), "friend", a.name);
         Online(b);
         Login(a);
-        Assert.Equal(2, Count(Rows));
-        Assert.Equal("Исходящий запрос дружбы", Text(Rows + "/0/Status"));
+        Assert.Equal(2, Client.Count(Rows));
+        Assert.Equal("Исходящий запрос дружбы", Client.Text(Rows + "/0/Status"));
         Assert.False(Client.Find(Rows + "/0/ApplyFriend").activeSelf);
         Assert.True(Client.Find(Rows + "/1/ApplyFriend").activeSelf);
 
@@ -143,12 +139,12 @@ public class FriendTests : IDisposable
         var own = chats.Single(x => x.name == b.name);
         own.nameToSend = a.name;
         _socket.Send(JsonConvert.SerializeObject(own));
-        Client.Until(() => Count(FriendRows) == 1 && Count(Rows) == 1);
-        Assert.Equal($"Пользователь {b.name} принял вашу заявку в друзья", Text("Canvas/MessageBox(Clone)/Text"));
-        Assert.Equal(c.name, Text(Rows + "/0/Username"));
+        Client.Until(() => Client.Count(FriendRows) == 1 && Client.Count(Rows) == 1);
+        Assert.Equal($"Пользователь {b.name} принял вашу заявку в друзья", Client.Text("Canvas/MessageBox(Clone)/Text"));
+        Assert.Equal(c.name, Client.Text(Rows + "/0/Username"));
 
         Client.Run("click " + Rows + "/0/Cancel");
-        Client.Until(() => Count(Rows) == 0 && Requests(a.id).Contains("no requests"));
+        Client.Until(() => Client.Count(Rows) == 0 && Requests(a.id).Contains("no requests"));
         Client.Run("click Canvas/Friends/Header/Pending");
         Client.Until(() => Client.Find("Canvas/Friends/Requests/NoRequests").activeSelf);
     }
@@ -164,17 +160,17 @@ public class FriendTests : IDisposable
         Client.Post(_server, "createGroup", "fk_chats", JsonConvert.SerializeObject(new[] { new { id = chatB, username = b.name }, new { id = chatC, username = c.name } }),
             "userCreator", a.id.ToString(), "username", a.name);
         Client.Run("click Canvas/Sidebar/FriendsButton");
-        Client.Until(() => Count(FriendRows) == 2);
+        Client.Until(() => Client.Count(FriendRows) == 2);
         Assert.Equal(c.name, Client.Find<DiscussionView>(FriendRows + "/1").FullUsername);
         Client.Run("click Canvas/Sidebar/GroupsButton");
-        Client.Until(() => Count("Canvas/Sidebar/GroupList/Viewport/Content") == 1);
+        Client.Until(() => Client.Count("Canvas/Sidebar/GroupList/Viewport/Content") == 1);
         Client.Run("click Canvas/Sidebar/GroupList/Viewport/Content/0");
         Client.Until(() => Client.Find("Canvas/Chat/Members").activeSelf);
         Assert.False(Client.Find("Canvas/Chat/Profile").activeSelf);
         Client.Run("click Canvas/Sidebar/FriendsButton", "click " + FriendRows + "/1");
         Client.Until(() => Client.Find("Canvas/Chat/Profile").activeSelf);
         Assert.False(Client.Find("Canvas/Chat/Members").activeSelf);
-        Assert.Equal(c.name, Text("Canvas/Chat/Profile/Card/Username"));
+        Assert.Equal(c.name, Client.Text("Canvas/Chat/Profile/Card/Username"));
     }
 
     [Fact]
@@ -188,18 +184,18 @@ public class FriendTests : IDisposable
         Online(b);
         Poll(() => Client.Post(_server, "friends", "id_user", a.id.ToString()).Contains("Online"));
         Login(a);
-        bool[] Shown() => Enumerable.Range(0, 2).Select(i => Client.Find(FriendRows + "/" + i).activeSelf).ToArray();
+        bool[] Visible() => Enumerable.Range(0, 2).Select(i => Client.Find(FriendRows + "/" + i).activeSelf).ToArray();
         Client.Run("click Canvas/Friends/Header/Online");
-        Assert.Equal(new[] { true, false }, Shown());
+        Assert.Equal(new[] { true, false }, Visible());
         Client.Run("click Canvas/Friends/Header/All");
-        Assert.Equal(new[] { true, true }, Shown());
+        Assert.Equal(new[] { true, true }, Visible());
         Client.Run("type Canvas/Sidebar/Search " + c.name.ToUpperInvariant());
-        Assert.Equal(new[] { false, true }, Shown());
+        Assert.Equal(new[] { false, true }, Visible());
         Client.Run("type Canvas/Sidebar/Search zz");
-        Assert.Equal(new[] { false, false }, Shown());
+        Assert.Equal(new[] { false, false }, Visible());
         Assert.True(Client.Find("Canvas/Sidebar/FriendNotFound").activeSelf);
         Client.Run("click Canvas/Sidebar/FriendsButton");
-        Assert.Equal(new[] { true, true }, Shown());
+        Assert.Equal(new[] { true, true }, Visible());
         Assert.False(Client.Find("Canvas/Sidebar/FriendNotFound").activeSelf);
     }
 }

@@ -61,6 +61,12 @@ public static class Client
 
     public static T Find<T>(string path) => Find(path).GetComponent<T>();
 
+    public static string Text(string path) => Find<TMPro.TMP_Text>(path).text;
+
+    public static int Count(string path) => Find(path).transform.childCount;
+
+    public static bool Shown(string path) => Find(path).activeSelf;
+
     // A registered account made straight on the server (name, email, password).
     public static (string name, string email, string password) NewUser(ChatServer server)
     {
