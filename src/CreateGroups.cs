@@ -69,9 +69,16 @@ public class CreateGroups : MonoBehaviour
         // The panel is always shown, but the list toggles on each call.
         Content.gameObject.SetActive(!Content.gameObject.activeSelf);
         Content.anchoredPosition = MouseLocalPosition.Get();
-        // The selection list is built only once; later calls reuse the existing entries.
-        if (ScrollRect.content.childCount == 0)
+        // Each opening rebuilds the selection list from the current friends, with no picks but the
+        // open chat.
+        if (Content.gameObject.activeSelf)
         {
+            _chatsId.Clear();
+            foreach (Transform item in ScrollRect.content.transform)
+            {
+                Destroy(item.gameObject);
+            }
+
             foreach (Transform item in G.ListOfConversations.ContentFriend.transform)
             {
                 if (item.TryGetComponent(out DiscussionView view))

@@ -130,8 +130,6 @@ public class DiscussionView : MonoBehaviour
 
     public void OnClick()
     {
-        // Counts clicks so a second click while a chat is loading cancels it and clears the view.
-        G.ChatView.CountClick += 1;
         G.HintAction.gameObject.SetActive(false);
         if (ChatId == MessageSender.CurrentId)
         {
@@ -139,6 +137,8 @@ public class DiscussionView : MonoBehaviour
         }
         else
         {
+            // Counts clicks so a second click while a chat is loading cancels it and clears the view.
+            G.ChatView.CountClick += 1;
             // Only when a load is in progress and this is at least the second click.
             if (G.ChatView.IsLoading && G.ChatView.CountClick > 1)
             {
@@ -171,6 +171,7 @@ public class DiscussionView : MonoBehaviour
     IEnumerator Click()
     {
         MessageSender.CurrentId = ChatId;
+        G.WebConnection.CurrentDiscussionId = ChatId;
         G.WebConnection.WasChoiceDiscussion = true;
         // Cleared before the fetch; GetMessagesAsync sets it again through OnLoading.
         G.ChatView.IsLoading = false;

@@ -31,9 +31,9 @@ public class ListOfConversations : MonoBehaviour
     public async void OnUpdateListFriends()
     {
         var data = await GetConversationDataFriends();
-        // A null result, or no more entries than the existing rows, reuses the rows in place; a
-        // larger result rebuilds the list. Rows beyond the new data keep their old contents.
-        if (data == null || (data.Length <= ContentFriend.childCount && ContentFriend.childCount > 0))
+        // A null result, or as many entries as the existing rows, reuses the rows in place; any
+        // other count rebuilds the list.
+        if (data == null || (data.Length == ContentFriend.childCount && ContentFriend.childCount > 0))
         {
             StartCoroutine(UpdateConversation(data, ContentFriend));
         }
@@ -46,7 +46,7 @@ public class ListOfConversations : MonoBehaviour
     public async void OnUpdateListGroups()
     {
         var data = await GetConversationDataGroups();
-        if (data == null || (data.Length <= ContentGroup.childCount && ContentGroup.childCount > 0))
+        if (data == null || (data.Length == ContentGroup.childCount && ContentGroup.childCount > 0))
         {
             StartCoroutine(UpdateConversation(data, ContentGroup));
         }
@@ -132,10 +132,14 @@ public class ListOfConversations : MonoBehaviour
 
     public void AddConversation(int idChat, string username, string state, Sprite icon, Sprite banner)
     {
-        // Rows added here always go into the friend list and get none of the click listeners that
+        // Rows added here always go into the friend list, with the click listeners that
         // CreateConversation attaches.
         var discussionView = Instantiate(GameResources.Prefabs.User, ContentFriend.transform).GetComponent<DiscussionView>();
         discussionView.Initialization(idChat, username, state, icon, banner);
+        var button = discussionView.GetComponent<Button>();
+        button.onClick.AddListener(() => G.ShowMembersGroup.Clear());
+        button.onClick.AddListener(() => G.HideUIElementsByChatType.Hide());
+        button.onClick.AddListener(() => G.ShowMembersGroup.Show(discussionView.ChatId));
     }
 
     public async Task<ConversationData[]> GetConversationDataFriends()

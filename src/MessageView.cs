@@ -171,8 +171,8 @@ public class MessageView : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
    
    
    /// <summary>
-   /// Flips rather than sets each hint button's raycastTarget. OnPointerExit reads the first
-   /// button's flag to decide whether the hint bar stays visible.
+   /// Sets each hint button's raycastTarget. OnPointerExit reads the first button's flag to decide
+   /// whether the hint bar stays visible.
    /// </summary>
    public void OnPointerEnter(PointerEventData eventData)
    {
@@ -180,7 +180,7 @@ public class MessageView : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
       foreach (Button button in G.HintAction.Buttons)
       {
          MaskableGraphic graphic = button.GetComponent<MaskableGraphic>();
-         graphic.raycastTarget = !graphic.raycastTarget;
+         graphic.raycastTarget = true;
       }
 
       G.HintAction.transform.position = PointHintAction.position;

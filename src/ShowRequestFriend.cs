@@ -17,11 +17,6 @@ public class ShowRequestFriend : MonoBehaviour
 
     public IEnumerator Show()
     {
-        // Returns if the list already has entries, so the list is loaded only once and the loop
-        // below never removes anything.
-        if (G.FriendsView.ScrollRect.content.transform.childCount > 0)
-            yield break;
-
         for (int i = 0; i < G.FriendsView.ScrollRect.content.transform.childCount; i++)
         {
             Destroy(G.FriendsView.ScrollRect.content.transform.GetChild(i).gameObject);

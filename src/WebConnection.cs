@@ -166,8 +166,9 @@ public class WebConnection : MonoBehaviour
                 // request entry instead of posting a chat line.
                 if (conversationData.nameToSend == "APPLYFRIEND")
                 {
-                    MessageBox.Show($"Пользователь {conversationData.name} принял вашу заявку в друзья",
+                    GameObject box = MessageBox.Show($"Пользователь {conversationData.name} принял вашу заявку в друзья",
                         CanvasLink.Transform, PointApplyFriend.position);
+                    Destroy(box, 3f);
                     Sprite avatarApplyFriend =
                         DownloaderImage.Instance.DecodeImage(conversationData.base64Image);
                     Sprite bannerApplyFriend = null;
@@ -257,7 +258,8 @@ public class WebConnection : MonoBehaviour
                                 text = message.message,
                                 time = DateTime.Now.ToString(),
                                 base64AvatarImage = message.base64ImageAvatar,
-                                base64Images = message.base64Images
+                                base64Images = message.base64Images,
+                                answerMessage = message.answerMessage
                             });
                         }
                     }

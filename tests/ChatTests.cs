@@ -140,6 +140,10 @@ public class ChatTests : IDisposable
         // Senders a,a,a,b,b,b,...; m20 replies to m18.
         var ids = new List<int>();
         for (int i = 1; i <= 20; i++) ids.Add(Post((i - 1) / 3 % 2 == 0 ? _a : _b, "m" + i, i == 20 ? ids[17] : 0));
+        var c = User("c");
+        Client.Post(_server, "addFriend", "id_user", _a.id + "", "friend", c.name);
+        int chatC = Client.Post<ConversationData[]>(_server, "applyFriend", "id_user", c.id + "", "friend", _a.name)[0].idChat;
+        Client.Post(_server, "send", "chat_id", chatC + "", "sender_id", c.id + "", "text", "c1", "answer_message_id", "0");
         Open(15);
         Assert.Equal(Enumerable.Range(6, 15).Select(i => "m" + i), Texts());
         Assert.Equal(Enumerable.Range(6, 15).Select(i => (i - 1) % 3 == 0 || i == 6 || i == 20), Heads());
@@ -157,6 +161,17 @@ public class ChatTests : IDisposable
         Assert.Equal(0f, move.ScrollRect.verticalNormalizedPosition, 2);
         Assert.Equal(0f, move.Image.color.a, 2);
         Assert.Equal(20, Client.Count(Msgs));
+
+        // A live reply, then the open chat's row again, chat c, and back: the reply is still there.
+        Join();
+        Post(_b, "live", ids[17]);
+        Client.Until(() => Client.Count(Msgs) == 21);
+        const string rows = "Canvas/Sidebar/FriendList/Viewport/Content/";
+        Client.Run("click " + rows + "0", "click " + rows + "1");
+        Client.Until(() => Texts().SequenceEqual(new[] { "c1" }) && !G.ChatView.IsLoading);
+        Client.Run("click " + rows + "0");
+        Client.Until(() => Client.Count(Msgs) == 16 && !G.ChatView.IsLoading);
+        Assert.Equal(("live", "m18"), (Msg(15).Message.text, Msg(15).AnswerView.Message.text));
     }
 
     [Fact]
@@ -231,7 +246,7 @@ public class ChatTests : IDisposable
         Post(_a, "third");
         Join();
         Open(3);
-        Client.Run("enter " + Msgs + "/0");
+        Client.Run("enter " + Msgs + "/0", "enter Canvas/HintAction");
         Assert.True(G.HintAction.gameObject.activeSelf);
         Client.Run("rclick " + Msgs + "/0");
         Assert.True(G.AnotherAction.gameObject.activeSelf);
@@ -242,7 +257,9 @@ public class ChatTests : IDisposable
         Assert.Equal("Отвечает на " + _b.name, Client.Find<TMP_Text>("Canvas/Chat/Input/AnswerPanel/Text").text);
         Client.Run("key Escape");
         Assert.False(Client.Find("Canvas/Chat/Input/AnswerPanel").activeSelf);
-        Client.Run("exit " + Msgs + "/0 Canvas/Chat", "enter " + Msgs + "/0", "click Canvas/HintAction/Answer", "type " + Field + " yes", "key Return");
+        Client.Run("exit " + Msgs + "/0 Canvas/Chat");
+        Assert.False(G.HintAction.gameObject.activeSelf);
+        Client.Run("enter " + Msgs + "/0", "click Canvas/HintAction/Answer", "type " + Field + " yes", "key Return");
         Client.Until(() => Client.Count(Msgs) == 4);
         Assert.Equal((true, _b.name, "first"), (Msg(3).AnswerView.Panel.gameObject.activeSelf, Msg(3).AnswerView.Username.text, Msg(3).AnswerView.Message.text));
         Assert.Equal("first", (string)Got(o => (string)o["message"] == "yes", 1)[0]["answerMessage"]["text"]);

@@ -144,7 +144,7 @@ public class FeatureTests : IDisposable
     [Fact]
     public void GroupNeedsTwoPicksAndHideKeepsOnlyTheLockedPick()
     {
-        var (a, _, _) = GroupPicker();
+        var (a, _, c) = GroupPicker();
         Client.Run("click " + Picks + "1", "click " + Picks + "1", "click " + Cg + "Content/CreateButton");
         Assert.True(Client.Shown(Cg + "Content/Hint") && Client.Shown(Cg + "Content") && !Client.Shown(Picks + "1/Check"));
         Player.RunFor(0.5f);
@@ -155,6 +155,10 @@ public class FeatureTests : IDisposable
         Client.Run("click Canvas/Chat/Header/CreateGroupButton", "click " + Cg + "Panel");
         Assert.False(Client.Shown(Cg + "Panel") || Client.Shown(Cg + "Content") || Client.Shown(Picks + "0/Check"));
         Assert.True(Client.Find<Button>(Picks + "0").interactable);
+        Client.Run("click " + Friends + c.name, "click Canvas/Chat/Header/CreateGroupButton", "click " + Cg + "Content/CreateButton");
+        Assert.True(!Client.Find<Button>(Picks + "1").interactable && Client.Shown(Cg + "Content/Hint"));
+        Client.Run("click " + Picks + "0", "click " + Cg + "Content/CreateButton");
+        Assert.False(Client.Shown(Cg + "Content"));
     }
 
     [Fact]

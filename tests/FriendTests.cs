@@ -47,6 +47,14 @@ public class FriendTests : IDisposable
         return Client.Post<ConversationData[]>(_server, "applyFriend", "id_user", to.id.ToString(), "friend", from.name);
     }
 
+    // to accepts from's request on the server, and to's client tells from over the socket.
+    void Accept((int id, string name) to, (int id, string name) from)
+    {
+        var own = Client.Post<ConversationData[]>(_server, "applyFriend", "id_user", to.id.ToString(), "friend", from.name).Single(x => x.name == to.name);
+        own.nameToSend = from.name;
+        _socket.Send(JsonConvert.SerializeObject(own));
+    }
+
     static void Poll(Func<bool> done) => Assert.True(System.Threading.SpinWait.SpinUntil(done, 5000));
 
     string Requests(int id) => Client.Post(_server, "requests", "id_user", id.ToString());
@@ -126,6 +134,7 @@ public class FriendTests : IDisposable
         var a = User("a");
         var b = User("b");
         var c = User("c");
+        var d = User("d");
         Client.Post(_server, "addFriend", "id_user", a.id.ToString(), "friend", b.name);
         Client.Post(_server, "addFriend", "id_user", c.id.ToString(), "friend", a.name);
         Online(b);
@@ -135,18 +144,19 @@ public class FriendTests : IDisposable
         Assert.False(Client.Find(Rows + "/0/ApplyFriend").activeSelf);
         Assert.True(Client.Find(Rows + "/1/ApplyFriend").activeSelf);
 
-        var chats = Client.Post<ConversationData[]>(_server, "applyFriend", "id_user", b.id.ToString(), "friend", a.name);
-        var own = chats.Single(x => x.name == b.name);
-        own.nameToSend = a.name;
-        _socket.Send(JsonConvert.SerializeObject(own));
+        Accept(b, a);
         Client.Until(() => Client.Count(FriendRows) == 1 && Client.Count(Rows) == 1);
         Assert.Equal($"Пользователь {b.name} принял вашу заявку в друзья", Client.Text("Canvas/MessageBox(Clone)/Text"));
         Assert.Equal(c.name, Client.Text(Rows + "/0/Username"));
+        Client.Post(_server, "addFriend", "id_user", d.id.ToString(), "friend", a.name);
+        Client.Run("click Canvas/Friends/Header/Pending");
+        Client.Until(() => Client.Count(Rows) == 2);
 
-        Client.Run("click " + Rows + "/0/Cancel");
+        Client.Run("click " + Rows + "/0/Cancel", "click " + Rows + "/0/Cancel");
         Client.Until(() => Client.Count(Rows) == 0 && Requests(a.id).Contains("no requests"));
         Client.Run("click Canvas/Friends/Header/Pending");
         Client.Until(() => Client.Find("Canvas/Friends/Requests/NoRequests").activeSelf);
+        Client.Until(() => Client.Find("Canvas/MessageBox(Clone)") == null);
     }
 
     [Fact]
@@ -156,21 +166,30 @@ public class FriendTests : IDisposable
         Login(a);
         var b = User("b");
         var c = User("c");
+        var d = User("d");
+        Online(d);
+        Client.Post(_server, "addFriend", "id_user", a.id.ToString(), "friend", d.name);
         int chatB = Befriend(b, a)[0].idChat, chatC = Befriend(c, a)[0].idChat;
         Client.Post(_server, "createGroup", "fk_chats", JsonConvert.SerializeObject(new[] { new { id = chatB, username = b.name }, new { id = chatC, username = c.name } }),
             "userCreator", a.id.ToString(), "username", a.name);
         Client.Run("click Canvas/Sidebar/FriendsButton");
         Client.Until(() => Client.Count(FriendRows) == 2);
         Assert.Equal(c.name, Client.Find<DiscussionView>(FriendRows + "/1").FullUsername);
+        Accept(d, a);
+        Client.Until(() => Client.Count(FriendRows) == 3);
         Client.Run("click Canvas/Sidebar/GroupsButton");
         Client.Until(() => Client.Count("Canvas/Sidebar/GroupList/Viewport/Content") == 1);
         Client.Run("click Canvas/Sidebar/GroupList/Viewport/Content/0");
         Client.Until(() => Client.Find("Canvas/Chat/Members").activeSelf);
         Assert.False(Client.Find("Canvas/Chat/Profile").activeSelf);
-        Client.Run("click Canvas/Sidebar/FriendsButton", "click " + FriendRows + "/1");
+        Client.Run("click Canvas/Sidebar/FriendsButton", "click " + FriendRows + "/2");
         Client.Until(() => Client.Find("Canvas/Chat/Profile").activeSelf);
         Assert.False(Client.Find("Canvas/Chat/Members").activeSelf);
-        Assert.Equal(c.name, Client.Text("Canvas/Chat/Profile/Card/Username"));
+        Assert.Equal(d.name, Client.Text("Canvas/Chat/Profile/Card/Username"));
+        Client.Run("rclick Canvas/Sidebar/Profile", "click Canvas/Sidebar/ProfileMenu/Logout");
+        Client.Login(d.name + "@x.com", "pw");
+        Client.Run("click Canvas/Sidebar/GroupsButton");
+        Client.Until(() => Client.Count("Canvas/Sidebar/GroupList/Viewport/Content") == 0);
     }
 
     [Fact]
