@@ -21,7 +21,7 @@ public class ButtonStateTracker : MonoBehaviour
 
             if (button.Button == null)
             {
-                return;
+                continue;
             }
 
             if (button.Button != Button)

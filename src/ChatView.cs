@@ -223,6 +223,8 @@ public class ChatView : MonoBehaviour
                 yield return null;
             }
 
+            // The last item's height is known only now.
+            Content.anchoredPosition = new Vector2(oldPosition.x, oldPosition.y + (Content.sizeDelta.y - oldHeight));
             CountClick = 0;
             IsMoreLoading = false;
             IsLoading = false;
@@ -235,8 +237,8 @@ public class ChatView : MonoBehaviour
     }
 
     /// <summary>
-    /// Started without the loading overlay; both flags stay set until LoadMoreMessages finishes,
-    /// blocking repeat requests.
+    /// Started without the loading overlay; both flags stay set until LoadMoreMessages finishes or
+    /// the request fails, blocking repeat requests.
     /// </summary>
     public async void LoadMoreMessage()
     {
@@ -251,6 +253,8 @@ public class ChatView : MonoBehaviour
         else
         {
             print("Dont get messages");
+            IsMoreLoading = false;
+            IsLoading = false;
         }
     }
 
@@ -546,6 +550,12 @@ public class ChatView : MonoBehaviour
                     if (messageView.ImageGrid.Content.childCount > 0)
                     {
                         newHeight += messageView.ImageGrid.Content.sizeDelta.y;
+                    }
+
+                    // A reply preview adds half its panel height, as when the message was added.
+                    if (messageView.IsInitializeAnswerMessage)
+                    {
+                        newHeight += messageView.AnswerView.Panel.sizeDelta.y / 2;
                     }
 
                     messageView.GetComponent<RectTransform>().sizeDelta = new Vector2( messageView.GetComponent<RectTransform>().sizeDelta.x, newHeight);

@@ -105,6 +105,7 @@ public class CopyImage : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
         // Unity rows run bottom to top, which matches a positive biHeight DIB, so no row flip is
         // needed.
         byte[] data = copyTexture.GetRawTextureData();
+        Destroy(copyTexture);
 
         // A single block holds the 40-byte header followed by the pixels; 100×50 gives 40 + 20000
         // bytes.

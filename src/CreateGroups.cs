@@ -153,7 +153,7 @@ public class CreateGroups : MonoBehaviour
         form.AddField("userCreator", ClientInfo.Instance.Id);
         form.AddField("username", ClientInfo.Instance.Username);
         
-        UnityWebRequest www = UnityWebRequest.Post(CreateGroupUrl, form);
+        using UnityWebRequest www = UnityWebRequest.Post(CreateGroupUrl, form);
         
         yield return www.SendWebRequest();
 
@@ -185,6 +185,11 @@ public class CreateGroups : MonoBehaviour
             }
             
             GameObject panel = MessageBox.Show(response, CanvasLink.Transform, PointSuccessCreated.position);
+            Destroy(panel, 3f);
+        }
+        else
+        {
+            GameObject panel = MessageBox.Show("Ошибка: " + www.error, CanvasLink.Transform, PointSuccessCreated.position, true);
             Destroy(panel, 3f);
         }
     }

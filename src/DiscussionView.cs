@@ -37,10 +37,9 @@ public class DiscussionView : MonoBehaviour
 
         if (Username.preferredWidth > Username.rectTransform.sizeDelta.x)
         {
-            while (Username.preferredWidth > Username.rectTransform.sizeDelta.x && Username.text.Length > 0)
+            while (Username.preferredWidth > Username.rectTransform.sizeDelta.x && Username.text.Length >= 3)
             {
-                // Removes three characters at a time; Substring throws if the text drops below
-                // three characters while still too wide.
+                // Removes three characters at a time while three are left.
                 Username.text = Username.text.Substring(0, Username.text.Length - 3);
             }
 
@@ -144,7 +143,7 @@ public class DiscussionView : MonoBehaviour
             {
                 if (G.ChatView.CoroutineLoadMessage != null)
                 {
-                    StopCoroutine(G.ChatView.CoroutineLoadMessage);
+                    G.ChatView.StopCoroutine(G.ChatView.CoroutineLoadMessage);
                 }
                 if (G.ChatView.Content.childCount > 0)
                 {
@@ -207,13 +206,13 @@ public class DiscussionView : MonoBehaviour
         // caches the new page.
         if (chatMessages.Result != null && ChatMessages != null && chatMessages.Result.Length <= this.ChatMessages.Count && ChatMessages.Count > 0)
         {
-            yield return G.ChatView.CoroutineLoadMessage = StartCoroutine(G.ChatView.LoadMessages(this.ChatMessages));
+            yield return G.ChatView.CoroutineLoadMessage = G.ChatView.StartCoroutine(G.ChatView.LoadMessages(this.ChatMessages));
         }
         else if (chatMessages.IsCompleted && chatMessages.Result != null)
         {
             this.ChatMessages = chatMessages.Result.ToList();
 
-            yield return G.ChatView.CoroutineLoadMessage = StartCoroutine(G.ChatView.LoadMessages(this.ChatMessages));
+            yield return G.ChatView.CoroutineLoadMessage = G.ChatView.StartCoroutine(G.ChatView.LoadMessages(this.ChatMessages));
         }
 
         G.ChatView.InputView.answerInputView.Panel.SetActive(false);

@@ -22,8 +22,8 @@ public class DisplayEmojyPanel : MonoBehaviour, IPointerEnterHandler, IPointerEx
     public IEnumerator OnPointerEnterRoutine(PointerEventData eventData)
     {
         yield return new WaitForSeconds(0.1f);
-        // Throws if the raycast hit nothing, since the hit object is read without a null check.
-        if (!eventData.pointerCurrentRaycast.gameObject.TryGetComponent(out EmojyView _))
+        // Hitting nothing counts as landing off an emoji.
+        if (eventData.pointerCurrentRaycast.gameObject == null || !eventData.pointerCurrentRaycast.gameObject.TryGetComponent(out EmojyView _))
         {
             EmojySystem.gameObject.SetActive(false);
             EmojySystem.HideBackgroundImage();

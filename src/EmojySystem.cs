@@ -96,7 +96,7 @@ public class EmojySystem : MonoBehaviour, IPointerExitHandler
     {
         // A longer 0.75 s grace period than the opening panel before the picker closes.
         yield return new WaitForSeconds(0.75f);
-        if (!eventData.pointerCurrentRaycast.gameObject.TryGetComponent(out EmojyView _))
+        if (eventData.pointerCurrentRaycast.gameObject == null || !eventData.pointerCurrentRaycast.gameObject.TryGetComponent(out EmojyView _))
         {
             gameObject.SetActive(false);
             HideBackgroundImage();

@@ -54,7 +54,11 @@ public class ForgotPassword : MonoBehaviour
             {
                 yield return www.SendWebRequest();
 
-                if (www.downloadHandler.text == "not")
+                if (www.result != UnityWebRequest.Result.Success)
+                {
+                    Error.text = "Ошибка: " + www.error;
+                }
+                else if (www.downloadHandler.text == "not")
                 {
                     Error.text = "Пользователя с такой электронной почтой нет";
                 }

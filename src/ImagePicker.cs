@@ -19,7 +19,7 @@ public class ImagePicker
     public static string OnOpenDialogGetPath()
     {
         // Диалог выбора изображения
-        System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog
+        using System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog
         {
             Filter = "Image files (*.jpg, *.jpeg, *.png) | *.jpg;*.jpeg;*.png",
             InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop), // Путь к рабочему столу по умолчанию
@@ -40,7 +40,7 @@ public class ImagePicker
     // Открыть диалог сохранения изображения
     public static string OnSaveDialogGetPath()
     {
-        System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog
+        using System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog
         {
             Filter = "PNG Image (*.png)|*.png|JPEG Image (*.jpg)|*.jpg|All files (*.*)|*.*",
             InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop), // Путь к рабочему столу по умолчанию
@@ -66,7 +66,7 @@ public class ImagePicker
     public static string[] OnOpenDialogGetPaths()
     {
         // Диалог выбора изображений
-        System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog
+        using System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog
         {
             Filter = "Image files (*.jpg, *.jpeg, *.png) | *.jpg;*.jpeg;*.png",
             InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop), // Путь к рабочему столу по умолчанию

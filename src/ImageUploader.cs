@@ -28,12 +28,10 @@ public class ImageUploader : MonoBehaviour
         WWWForm form = new WWWForm();
 
         // Добавление файла в форму
-        string extension = Path.GetExtension(filePath).ToLower();
-        // The MIME type comes from the original path's extension, so a .png name labels JPEG bytes
-        // as image/png.
-        string mimeType = GetMimeType(extension);
+        // The bytes are always JPEG, so name and type say so whatever the original extension.
+        string mimeType = GetMimeType(".jpeg");
 
-        form.AddBinaryData("image", fileBytes, mimeType);
+        form.AddBinaryData("image", fileBytes, Path.GetFileNameWithoutExtension(filePath) + ".jpg", mimeType);
 
         form.AddField("id_user", ClientInfo.Instance.Id);
 
@@ -63,7 +61,7 @@ public class ImageUploader : MonoBehaviour
     {
         return extension switch
         {
-            ".jpg" => "image/jpg",
+            ".jpg" => "image/jpeg",
             ".jpeg" => "image/jpeg",
             ".png" => "image/png",
             ".bmp" => "image/bmp",

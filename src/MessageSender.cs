@@ -123,9 +123,8 @@ public class MessageSender : MonoBehaviour
         {
             foreach (var attachedImage in ChatView.ListImageInChat.AttachedImageViews)
             {
-                string type = attachedImage.FilePath != null ? ImageUploader.GetMimeType(Path.GetExtension(attachedImage.FilePath)) : ImageUploader.GetMimeType(".png");
-                // Always encoded as JPEG at quality 70, though the MIME type follows the file
-                // extension or defaults to PNG.
+                string type = ImageUploader.GetMimeType(".jpeg");
+                // Always encoded as JPEG at quality 70, so labelled as JPEG whatever the file.
                 byte[] data = attachedImage.Image.sprite.texture.EncodeToJPG(70);
                 formData.AddBinaryData("files[]", data, null, type);
             }
@@ -150,9 +149,14 @@ public class MessageSender : MonoBehaviour
             {
                 string responseData = www.downloadHandler.text;
                 print(responseData);
-                // The socket notice goes out only after the upload succeeds; failures are dropped
-                // silently.
+                // The socket notice goes out only after the upload succeeds.
                 G.WebConnection.Send(trueText, responseData);
+            }
+            else
+            {
+                // A failure puts the text back in front of anything typed since and shows the error.
+                InputField.text = trueText + InputField.text;
+                Destroy(MessageBox.Show("Ошибка: " + www.error, CanvasLink.Transform, InputField.transform.position, true), 3f);
             }
         }
     }

@@ -203,8 +203,8 @@ public class MessageView : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
        _isEnter = false;
        MaskableGraphic graphic = G.HintAction.Buttons[0].GetComponent<MaskableGraphic>();
 
-       // Leaving onto the chat background always hides the bar.
-       if (eventData.pointerCurrentRaycast.gameObject.TryGetComponent(out ChatView chatView))
+       // Leaving onto the chat background or onto nothing always hides the bar.
+       if (eventData.pointerCurrentRaycast.gameObject == null || eventData.pointerCurrentRaycast.gameObject.TryGetComponent(out ChatView chatView))
        {
           G.HintAction.gameObject.SetActive(false);
        }

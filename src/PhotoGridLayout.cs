@@ -31,11 +31,12 @@ public class PhotoGridLayout : MonoBehaviour
     {
         foreach (Transform child in Content.transform)
             Destroy(child.gameObject);
+        MessageImagesView.Clear();
     }
 
     /// <summary>
-    /// Resolutions are parsed as "WIDTHxHEIGHT" strings; unparsable entries are dropped, so sizes
-    /// can be shorter than sprites and shift later indices.
+    /// Resolutions are parsed as "WIDTHxHEIGHT" strings; an unparsable entry keeps the square
+    /// (1,1) size, so sizes stay aligned with sprites.
     /// </summary>
     private List<PhotoLayoutData> CalculateLayout(List<Sprite> sprites, List<string> resolutions)
     {
@@ -45,8 +46,8 @@ public class PhotoGridLayout : MonoBehaviour
         var sizes = new List<Vector2>();
         foreach (var resolution in resolutions)
         {
-            if (TryParseResolution(resolution, out var size))
-                sizes.Add(size);
+            TryParseResolution(resolution, out var size);
+            sizes.Add(size);
         }
 
         // A single photo spans the whole content width; its height follows the aspect ratio, e.g.
@@ -64,7 +65,7 @@ public class PhotoGridLayout : MonoBehaviour
     }
 
     /// <summary>
-    /// On failure size is left as (1,1), but the caller only adds sizes that parsed.
+    /// On failure size is left as (1,1).
     /// </summary>
     private bool TryParseResolution(string resolution, out Vector2 size)
     {
@@ -163,13 +164,10 @@ public class PhotoGridLayout : MonoBehaviour
 
             MessageImagesView.Add(photo);
 
-            // Parses the resolution again with float.Parse, which throws on a malformed string,
-            // unlike TryParseResolution.
-            string[] parts = resolutions[i].Split('x');
-            float width = float.Parse(parts[0]);
-            float height = float.Parse(parts[1]);
+            // Parses the resolution again; a malformed string gives the same (1,1) as in the layout.
+            TryParseResolution(resolutions[i], out var size);
 
-            photo.SetDefaultSize(width, height, i);
+            photo.SetDefaultSize(size.x, size.y, i);
 
             // The lambda captures this iteration's photo, so each button opens the viewer at its
             // own index.

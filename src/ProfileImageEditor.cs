@@ -202,6 +202,7 @@ public class ProfileImageEditor : MonoBehaviour, IDragHandler, IBeginDragHandler
         if (Mathf.Approximately(newScale, currentScale))
             return;
 
+        float previousScale = currentScale;
         currentScale = newScale;
         Image.rectTransform.transform.localScale = Vector3.one * currentScale;
 
@@ -216,12 +217,12 @@ public class ProfileImageEditor : MonoBehaviour, IDragHandler, IBeginDragHandler
             normalizedDirectionToCenter.y * imageSizeAfterScale.y
         );
 
-        // The fractional offset rescaled to the new size moves the image so the point under the
-        // cursor stays put.
-        Vector2 anchoredPositionToCenterAfterZoom = Image.rectTransform.anchoredPosition - directionToCenterAfterScale;
+        // The fractional offset rescaled to the new size, less its size at the previous scale, moves
+        // the image so the point under the cursor stays put.
+        Vector2 anchoredPositionToCenterAfterZoom = Image.rectTransform.anchoredPosition + directionToCenterAfterScale - directionToCenter * previousScale;
 
         // Установка позиции с учетом границ контейнера
-        Image.rectTransform.anchoredPosition = -CalculateElasticPosition(anchoredPositionToCenterAfterZoom);
+        Image.rectTransform.anchoredPosition = CalculateElasticPosition(anchoredPositionToCenterAfterZoom);
     }
 
     // Симуляция прокрутки

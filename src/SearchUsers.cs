@@ -20,6 +20,7 @@ public class SearchUsers : MonoBehaviour
     public TMP_InputField Username;
     public TMP_Text UserNotFound;
     private bool _isDelaying;
+    private int _searches;
     public Transform PointMessageBox;
 
 
@@ -45,8 +46,8 @@ public class SearchUsers : MonoBehaviour
         sequence.Append(success.transform.DOMoveY(success.transform.position.y + 1f, 1f));
         sequence.AppendInterval(1f).Append(success.transform.DOMoveY(oldPosition.y, 1f));
 
-        yield return new WaitForSeconds(1f);
-        // After one second the box is sent back down if it is still above its start.
+        yield return new WaitForSeconds(3f);
+        // Once the sequence is over the box is sent back down if it is still above its start.
         if (success.transform.position.y > oldPosition.y)
         {
             success.transform.DOMoveY(oldPosition.y, 1f);
@@ -54,8 +55,8 @@ public class SearchUsers : MonoBehaviour
     }
 
     /// <summary>
-    /// Throttles typing to one request per Delay seconds; an empty query or the user's own name
-    /// clears the results instead.
+    /// Throttles typing to one request per Delay seconds, then searches the text typed meanwhile; an
+    /// empty query or the user's own name clears the results instead.
     /// </summary>
     public void OnSearchDelay()
     {
@@ -75,8 +76,11 @@ public class SearchUsers : MonoBehaviour
 
     private IEnumerator DelayTurn()
     {
+        string searched = Username.text;
         yield return new WaitForSeconds(Delay);
         _isDelaying = false;
+        if (Username.text != searched)
+            OnSearchDelay();
     }
 
     public void OnSearch()
@@ -90,6 +94,7 @@ public class SearchUsers : MonoBehaviour
     /// </summary>
     private IEnumerator Search()
     {
+        int search = ++_searches;
 
         // Children are destroyed at frame end, so indexing by childCount while destroying stays
         // valid.
@@ -105,6 +110,10 @@ public class SearchUsers : MonoBehaviour
         using (UnityWebRequest www = UnityWebRequest.Post(URL, form))
         {
             yield return www.SendWebRequest();
+
+            // A search started since then clears and fills the list itself.
+            if (search != _searches)
+                yield break;
 
             if (www.result == UnityWebRequest.Result.Success)
             {

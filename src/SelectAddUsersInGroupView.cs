@@ -21,11 +21,11 @@ public class SelectAddUsersInGroupView : MonoBehaviour
         Photo.sprite = sprite;
         Status.color = status;
         FullUsername = fullUsername;
-        // Cuts three characters at a time until the name fits, then appends three dots. The loop
-        // bound moves as each dot is added.
+        // Cuts three characters at a time until the name fits or fewer than three are left, then
+        // appends three dots. The loop bound moves as each dot is added.
         if (Username.preferredWidth > Username.GetComponent<RectTransform>().sizeDelta.x)
         {
-            while (Username.preferredWidth > Username.GetComponent<RectTransform>().sizeDelta.x && Username.text.Length > 0)
+            while (Username.preferredWidth > Username.GetComponent<RectTransform>().sizeDelta.x && Username.text.Length >= 3)
             {
                 Username.text = Username.text.Substring(0, Username.text.Length-3);
             }

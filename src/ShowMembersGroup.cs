@@ -40,8 +40,7 @@ public class ShowMembersGroup : MonoBehaviour
 
         WWWForm form = new WWWForm();
         form.AddField("idChat", chatId);
-        // This request is not disposed after use.
-        UnityWebRequest www = UnityWebRequest.Post(URL, form);
+        using UnityWebRequest www = UnityWebRequest.Post(URL, form);
         yield return www.SendWebRequest();
         if (www.result == UnityWebRequest.Result.Success)
         {

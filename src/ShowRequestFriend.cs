@@ -66,6 +66,10 @@ public class ShowRequestFriend : MonoBehaviour
                         {
                             view.Initialization(info.Username, type, info.Type, info.State, image);
                         }
+                        else
+                        {
+                            Destroy(view.gameObject);
+                        }
                     }
                 }
 

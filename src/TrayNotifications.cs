@@ -42,7 +42,7 @@ public class TrayNotifications : MonoBehaviour
     /// </summary>
     private static System.IntPtr ConvertTextureToIcon(Texture2D texture)
     {
-        var iconBitmap = new Bitmap(texture.width, texture.height);
+        using var iconBitmap = new Bitmap(texture.width, texture.height);
 
         var maskCenterX = iconBitmap.Width / 2;
         var maskCenterY = iconBitmap.Height / 2;
