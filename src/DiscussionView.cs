@@ -201,6 +201,9 @@ public class DiscussionView : MonoBehaviour
 
         Task<ChatMessage[]> chatMessages = G.ChatView.GetMessagesAsync(ChatId, true);
         yield return new WaitUntil(() => chatMessages.IsCompleted);
+        // Another chat clicked during the fetch loads the view itself.
+        if (MessageSender.CurrentId != ChatId)
+            yield break;
 
         // Reuses the cached list when the server page is no larger than the cache; otherwise
         // caches the new page.

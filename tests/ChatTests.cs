@@ -172,6 +172,18 @@ public class ChatTests : IDisposable
         Client.Run("click " + rows + "0");
         Client.Until(() => Client.Count(Msgs) == 16 && !G.ChatView.IsLoading);
         Assert.Equal(("live", "m18"), (Msg(15).Message.text, Msg(15).AnswerView.Message.text));
+
+        // Chat c clicked while b's history is being fetched, then while it is being laid out: only c's message stays.
+        Client.Run("click " + rows + "1", "click " + rows + "0", "click " + rows + "1");
+        Client.Until(() => !G.ChatView.IsLoading);
+        Client.Run("wait 0.5");
+        Assert.Equal(new[] { "c1" }, Texts());
+        Client.Run("click " + rows + "0");
+        Client.Until(() => Client.Count(Msgs) >= 2);
+        Client.Run("click " + rows + "1");
+        Client.Until(() => !G.ChatView.IsLoading);
+        Client.Run("wait 0.5");
+        Assert.Equal(new[] { "c1" }, Texts());
     }
 
     [Fact]
@@ -195,6 +207,12 @@ public class ChatTests : IDisposable
         Assert.Equal(new[] { "hello", "again" }, Got(o => (string)o["fromUsername"] == _a.name, 2).Select(o => (string)o["message"]));
         Assert.True(output.Contains("Notification: " + _b.name + ": hi a") && !output.Contains("Notification: " + _a.name), output);
         Assert.Equal(3, History().Length);
+
+        // A failed upload puts the text back and shows the error.
+        MessageSender.Instance.URLSender += "-gone";
+        Client.Run("type " + Field + " lost", "key Return");
+        Client.Until(() => Client.Find<TMP_InputField>(Field).text == "lost");
+        Assert.StartsWith("Ошибка: ", Client.Text("Canvas/MessageBox(Clone)/Text"));
     }
 
     [Fact]
@@ -257,12 +275,21 @@ public class ChatTests : IDisposable
         Assert.Equal("Отвечает на " + _b.name, Client.Find<TMP_Text>("Canvas/Chat/Input/AnswerPanel/Text").text);
         Client.Run("key Escape");
         Assert.False(Client.Find("Canvas/Chat/Input/AnswerPanel").activeSelf);
-        Client.Run("exit " + Msgs + "/0 Canvas/Chat");
+        // The pointer leaves the window: the raycast hits nothing.
+        Msg(0).OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Assert.False(G.HintAction.gameObject.activeSelf);
+        Client.Run("enter " + Msgs + "/0", "exit " + Msgs + "/0 Canvas/Chat");
         Assert.False(G.HintAction.gameObject.activeSelf);
         Client.Run("enter " + Msgs + "/0", "click Canvas/HintAction/Answer", "type " + Field + " yes", "key Return");
         Client.Until(() => Client.Count(Msgs) == 4);
         Assert.Equal((true, _b.name, "first"), (Msg(3).AnswerView.Panel.gameObject.activeSelf, Msg(3).AnswerView.Username.text, Msg(3).AnswerView.Message.text));
         Assert.Equal("first", (string)Got(o => (string)o["message"] == "yes", 1)[0]["answerMessage"]["text"]);
+        // A resize keeps the reply's extra height over the plain headed message above it.
+        float H(int i) => Msg(i).GetComponent<RectTransform>().sizeDelta.y;
+        float extra = H(3) - H(2);
+        G.ChatView.GetComponent<RectTransform>().sizeDelta += new Vector2(10, 0);
+        Client.Run("wait 0.1");
+        Assert.Equal(extra, H(3) - H(2), 1);
 
         Client.Run("enter " + Msgs + "/1", "rclick " + Msgs + "/1", "click Canvas/AnotherAction/DeleteItem", "click Canvas/AnotherAction/Warning/Delete");
         Client.Until(() => Client.Count(Msgs) == 3);
@@ -277,6 +304,12 @@ public class ChatTests : IDisposable
     {
         for (int i = 1; i <= 10; i++) Post(i % 2 == 0 ? _a : _b, "p" + i);
         Open(3, 3);
+        // A failed request leaves nothing blocked.
+        string url = G.ChatView.URLGetMessage;
+        G.ChatView.URLGetMessage = url + "-gone";
+        G.ChatView.LoadMoreMessage();
+        Client.Until(() => !G.ChatView.IsMoreLoading && !G.ChatView.IsLoading);
+        G.ChatView.URLGetMessage = url;
         for (int pages = 1; pages <= 4; pages++)
         {
             G.ChatView.LoadMoreMessage();
@@ -394,6 +427,11 @@ public class ChatTests : IDisposable
         fixedGrid.ImageGrid.GetComponent<ImageGrid>().CreateAttachedImages(S(3), new List<string> { "300x200", "200x300", "300x200" });
         Assert.Equal(R(new[] { 0, 0, 247.5f, 165, 252.5f, 0, 247.5f, 371.25f, 0, -376.25f, 247.5f, 165 }), Rects(fixedGrid));
         Assert.Equal(546.25f, fixedGrid.ImageGrid.Content.sizeDelta.y, 2);
+        // Laid out again, with a resolution that does not parse (kept square): only the new views count.
+        tall.ImageGrid.ArrangePhotos(S(2), new List<string> { "bad", "200x100" });
+        Client.Run("wait 0");
+        Assert.Equal(2, tall.ImageGrid.MessageImagesView.Count);
+        Assert.Equal(R(new[] { 0, 0, 166, 166, 168, 0, 332, 166f }), Rects(tall));
     }
 
     [Fact]

@@ -123,6 +123,17 @@ public class FeatureTests : IDisposable
         Client.Run("enter " + btn, "exit " + btn);
         Player.RunFor(0.2f);
         Assert.False(Client.Shown("Canvas/Chat/Emoji"));
+        // The pointer leaves the window from the button, then from the picker: the raycast hits nothing.
+        var nothing = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+        Client.Run("enter " + btn);
+        Client.Find<DisplayEmojyPanel>(btn).OnPointerExit(nothing);
+        Player.RunFor(0.2f);
+        Assert.False(Client.Shown("Canvas/Chat/Emoji"));
+        Client.Run("enter Canvas/Chat", "enter " + btn, "enter " + e0);
+        Player.RunFor(0.2f);
+        Client.Find<EmojySystem>("Canvas/Chat/Emoji").OnPointerExit(nothing);
+        Player.RunFor(0.9f);
+        Assert.False(Client.Shown("Canvas/Chat/Emoji"));
         Assert.Equal(new[] { "\\U0001F600", "\\U0001F602", "\\U0001F44D", "\\U00002764" }, GetTextMeshProCharacterCodes.GetCharacterCodes());
     }
 
@@ -176,6 +187,9 @@ public class FeatureTests : IDisposable
         string zoom = "scroll Canvas/AvatarEditor/Editor/Image 5", drag = "drag Canvas/AvatarEditor/Editor/Image 100 0";
         Client.Run(zoom, drag);
         Assert.Equal((1.5f, 100f), (img.transform.localScale.x, img.rectTransform.anchoredPosition.x));
+        // Zooming at the moved picture's centre keeps that point under the cursor.
+        Client.Run(zoom);
+        Assert.Equal((2f, 100f), (img.transform.localScale.x, img.rectTransform.anchoredPosition.x));
         Client.Run("click Canvas/AvatarEditor/Reset");
         Assert.Equal((1f, Vector2.zero), (img.transform.localScale.x, img.rectTransform.anchoredPosition));
         Client.Run(zoom, drag, "click Canvas/AvatarEditor/Save");

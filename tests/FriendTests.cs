@@ -101,6 +101,10 @@ public class FriendTests : IDisposable
         Client.Until(() => Client.Find("Canvas/Friends/Search/UserNotFound").activeSelf);
         Assert.Equal("Пользователь не найден", Client.Text("Canvas/Friends/Search/UserNotFound"));
         Assert.Equal(0, Client.Count(Results));
+        // Typed on within the throttle: the text typed last is searched once it ends.
+        Client.Run("wait 1.1", "type Canvas/Friends/Search/Input zz", "type Canvas/Friends/Search/Input " + c.name);
+        Client.Until(() => Client.Count(Results) == 1 && !Client.Find("Canvas/Friends/Search/UserNotFound").activeSelf);
+        Assert.Equal(c.name, Client.Text(Results + "/0/Username"));
     }
 
     [Fact]
