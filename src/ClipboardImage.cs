@@ -54,13 +54,13 @@ public class ClipboardImage : MonoBehaviour
             {
                 int off = (y * width + x) * bytesPerPixel;
 
-                byte g = 0, b = 0, r = 0, a = 255;
+                byte r = 0, g = 0, b = 0, a = 255;
 
                 if (bytesPerPixel >= 3)
                 {
-                    r = buffer[off];
-                    b = buffer[off + 1];
-                    g = buffer[off + 2];
+                    b = buffer[off];
+                    g = buffer[off + 1];
+                    r = buffer[off + 2];
                 }
                 if (bytesPerPixel == 4)
                 {
@@ -68,7 +68,7 @@ public class ClipboardImage : MonoBehaviour
                 }
                 // Rows are flipped because the texture origin is bottom-left and the source rows
                 // run top-down.
-                texture.SetPixel(x, height - 1 - y, new Color32(g, b, r, a));
+                texture.SetPixel(x, height - 1 - y, new Color32(r, g, b, a));
             }
         }
         texture.Apply();

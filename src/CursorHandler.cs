@@ -40,9 +40,9 @@ public class CursorHandler : MonoBehaviour
         _isUpdate = false;
     }
 
-    private static void SetCurrentCursor(int intPtr)
+    private static void SetCurrentCursor(int cursorId)
     {
-        _currentCursor = LoadCursor(0, intPtr);
+        _currentCursor = LoadCursor(0, cursorId);
         _isUpdate = true;
     }
     /// <summary>

@@ -16,10 +16,10 @@ public class DisplayEmojyPanel : MonoBehaviour, IPointerEnterHandler, IPointerEx
     {
         // The 0.1 s delay lets the pointer reach the emoji panel; only if it lands off an emoji is
         // the panel hidden.
-        StartCoroutine(OnPointerEnterRoutine(eventData));
+        StartCoroutine(OnPointerExitRoutine(eventData));
     }
 
-    public IEnumerator OnPointerEnterRoutine(PointerEventData eventData)
+    public IEnumerator OnPointerExitRoutine(PointerEventData eventData)
     {
         yield return new WaitForSeconds(0.1f);
         // Hitting nothing counts as landing off an emoji.

@@ -88,11 +88,11 @@ public class EmojySystem : MonoBehaviour, IPointerExitHandler
     {
         if (Control)
         {
-            StartCoroutine(OnPointerEnterRoutine(eventData));
+            StartCoroutine(OnPointerExitRoutine(eventData));
         }
     }
 
-    public IEnumerator OnPointerEnterRoutine(PointerEventData eventData)
+    public IEnumerator OnPointerExitRoutine(PointerEventData eventData)
     {
         // A longer 0.75 s grace period than the opening panel before the picker closes.
         yield return new WaitForSeconds(0.75f);

@@ -23,16 +23,16 @@ public class LoginUser : MonoBehaviour
     {
         if (PlayerPrefs.HasKey("email") && PlayerPrefs.HasKey("password"))
         {
-            StartCoroutine(Input(PlayerPrefs.GetString("email"), PlayerPrefs.GetString("password")));
+            StartCoroutine(LoginRoutine(PlayerPrefs.GetString("email"), PlayerPrefs.GetString("password")));
         }
     }
 
     public void Login()
     {
-        StartCoroutine(Input(email.text, password.text));
+        StartCoroutine(LoginRoutine(email.text, password.text));
     }
 
-    public IEnumerator Input(string email, string password)
+    public IEnumerator LoginRoutine(string email, string password)
     {
         WWWForm form = new WWWForm();
 

@@ -59,24 +59,24 @@ public class MessageSender : MonoBehaviour
         {
             // Shrinks both sides by 40 px when the preview would be taller than the attachment
             // list.
-            float x = 0;
+            float spacing = 0;
             Texture2D texture = ClipboardImage.GetTexture();
             if (texture == null)
                 return;
-            Vector2Int vector = ImageSizeFromTexture.Get(texture);
+            Vector2Int size = ImageSizeFromTexture.Get(texture);
             // A zero size marks an image that cannot be laid out, so the paste is ignored.
-            if (vector.x == 0 && vector.y == 0)
+            if (size.x == 0 && size.y == 0)
                 return;
             Sprite photo = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             // Fits the image between 125 and 225 px.
-            PhotoLayoutData photoLayout = GetLaoutUtil.CalculateLayout(photo, vector.x, vector.y, 125, 225);
+            PhotoLayoutData photoLayout = GetLaoutUtil.CalculateLayout(photo, size.x, size.y, 125, 225);
             if (photoLayout.rect.height + 30 > G.ChatView.ListImageInChat.Content.sizeDelta.y)
             {
-                x = 40;
+                spacing = 40;
             }
 
             G.ChatView.ListImageInChat.gameObject.SetActive(true);
-            G.ChatView.ListImageInChat.AddImage(photo, photoLayout.rect.width - x, photoLayout.rect.height - x, vector);
+            G.ChatView.ListImageInChat.AddImage(photo, photoLayout.rect.width - spacing, photoLayout.rect.height - spacing, size);
             print("ALOOOO");
             // Grows chat content only when it already overflows the viewport, so scroll position
             // stays valid.

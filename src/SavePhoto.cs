@@ -33,21 +33,21 @@ public class SavePhoto : MonoBehaviour
         string extension = Path.GetExtension(filePath).ToLower();
 
         // Кодировка в разные типы при сохранении фторографии в компьютере
-        byte[] jpg;
+        byte[] bytes;
         switch (extension)
         {
             case ".png":
-                jpg = Image.sprite.texture.EncodeToPNG();
+                bytes = Image.sprite.texture.EncodeToPNG();
                 break;
             case ".jpg":
             case ".jpeg":
-                jpg = Image.sprite.texture.EncodeToJPG();
+                bytes = Image.sprite.texture.EncodeToJPG();
                 break;
             // Any other extension, including a cancelled dialog, writes nothing.
             default:
                 yield break;
         }
 
-        File.WriteAllBytes(filePath, jpg);
+        File.WriteAllBytes(filePath, bytes);
     }
 }

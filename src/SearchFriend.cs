@@ -17,17 +17,17 @@ public class SearchFriend : MonoBehaviour
     {
         if (Content.childCount == 0) return;
 
-        List<DiscussionView> findedGameObject = new();
+        List<DiscussionView> discussionViews = new();
 
         // Hides every child first, so only the matches are shown again below.
         for (int i = 0; i < Content.childCount; i++)
         {
-            findedGameObject.Add(Content.GetChild(i).GetComponent<DiscussionView>());
+            discussionViews.Add(Content.GetChild(i).GetComponent<DiscussionView>());
             Content.GetChild(i).gameObject.SetActive(false);
         }
 
         // Prefix match, case-insensitive; an empty query matches every view.
-        var userViews = findedGameObject.Where(user => 
+        var userViews = discussionViews.Where(user => 
             user.FullUsername.StartsWith(Username.text, System.StringComparison.OrdinalIgnoreCase)).ToList();
 
         if (userViews.Count == 0)

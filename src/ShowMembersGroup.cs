@@ -44,18 +44,18 @@ public class ShowMembersGroup : MonoBehaviour
         yield return www.SendWebRequest();
         if (www.result == UnityWebRequest.Result.Success)
         {
-            MembersGroupData[] fill = JsonConvert.DeserializeObject<MembersGroupData[]>(www.downloadHandler.text);
+            MembersGroupData[] members = JsonConvert.DeserializeObject<MembersGroupData[]>(www.downloadHandler.text);
 
-            // A null or malformed reply makes fill null and throws here.
-            Title.text = "Участники - " + fill.Length;
+            // A null or malformed reply makes members null and throws here.
+            Title.text = "Участники - " + members.Length;
 
-            for (int i = 0; i < fill.Length; i++)
+            for (int i = 0; i < members.Length; i++)
             {
                 var person = Instantiate(GameResources.Prefabs.MembersGroup, Content).GetComponent<UserInfo>();
 
-                Sprite image = DownloaderImage.Instance.DecodeImage(fill[i].base64Image);
+                Sprite image = DownloaderImage.Instance.DecodeImage(members[i].base64Image);
 
-                person.Initialization(fill[i].username, image, fill[i].status);
+                person.Initialization(members[i].username, image, members[i].status);
             }
         }
     }
