@@ -10,7 +10,7 @@ using Debug = UnityEngine.Debug;
 public class CopyImage : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
     [Serializable]
-    public enum BITMAPINFOSTRUCTURE : uint
+    public enum BitmapCompression : uint
     {
         BI_RGB = 0x0000,
         BI_RLE8 = 0x0001,
@@ -28,7 +28,7 @@ public class CopyImage : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
         public int biHeight;
         public ushort biPlanes;
         public ushort biBitCount;
-        public BITMAPINFOSTRUCTURE biCompression;
+        public BitmapCompression biCompression;
         public uint biSizeImage;
         public int biXPelsPerMeter;
         public int biYPelsPerMeter;
@@ -149,8 +149,8 @@ public class CopyImage : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
             writer.Write(height); // biHeight
             writer.Write((short)1); // biPlanes
             writer.Write((short)32); // biBitCount
-            // Zero means uncompressed RGB, so biSizeImage may stay zero.
-            writer.Write(0); // biCompression
+            // Uncompressed RGB, so biSizeImage may stay zero.
+            writer.Write((uint)BitmapCompression.BI_RGB); // biCompression
             writer.Write(0); // biSizeImage
             writer.Write(0); // biXPelsPerMeter
             writer.Write(0); // biYPelsPerMeter
