@@ -126,9 +126,9 @@ public class AudioTransmitter : MonoBehaviour
     }
 
 
-    public void DecodeData(byte[] endocedData)
+    public void DecodeData(byte[] encodedData)
     {
-        float[] converted = BytesToFloats(endocedData);
+        float[] converted = BytesToFloats(encodedData);
 
         ReceivedAudioBuffer.AddRange(converted);
     }

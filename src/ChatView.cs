@@ -39,17 +39,17 @@ public class ChatView : MonoBehaviour
         form.AddField("chat_id", chatId);
         form.AddField("limit", Limit);
 
-        DateTime? lastTimetamp = null;
+        DateTime? lastTimestamp = null;
         // Content child 0 is the oldest message shown, because older pages are inserted as first
         // sibling; with no children the field is sent empty and the server picks the start point.
         if (Content.childCount > 0)
         {
-            lastTimetamp = Content.GetChild(0).GetComponent<MessageView>().fullTimeStamp;
+            lastTimestamp = Content.GetChild(0).GetComponent<MessageView>().fullTimeStamp;
         }
 
         // Microsecond precision keeps the cursor exact, so messages that share a second are not
         // repeated or skipped at the page boundary.
-        form.AddField("lastTimeMessage", Content.childCount <= 0 ? string.Empty : lastTimetamp.Value.ToString("yyyy-MM-dd HH:mm:ss.ffffff"));
+        form.AddField("lastTimeMessage", Content.childCount <= 0 ? string.Empty : lastTimestamp.Value.ToString("yyyy-MM-dd HH:mm:ss.ffffff"));
 
         using var request = UnityWebRequest.Post(URLGetMessage, form);
         await request.SendWebRequest();
@@ -74,8 +74,8 @@ public class ChatView : MonoBehaviour
     {
         if (chatMessages != null)
         {
-            string currentUsename = "";
-            DateTime? lastTimetamp = null;
+            string currentUsername = "";
+            DateTime? lastTimestamp = null;
             for (int i = 0; i < chatMessages.Count; i++)
             {
                 // Stops early once loading is cleared or a second discussion click arrives, so a
@@ -104,36 +104,36 @@ public class ChatView : MonoBehaviour
                 // receive the unconverted DateTime.Parse value.
                 DateTime currentTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(Convert.ToDateTime(chatMessages[i].time), TimeZoneInfo.Local.Id);
 
-                if (currentUsename != chatMessages[i].username || (lastTimetamp.HasValue && (currentTime - lastTimetamp.Value).TotalMinutes > 5) || chatMessages[i].answerMessage.username != null)
+                if (currentUsername != chatMessages[i].username || (lastTimestamp.HasValue && (currentTime - lastTimestamp.Value).TotalMinutes > 5) || chatMessages[i].answerMessage.username != null)
                 {
                     CoroutineAddMessage = StartCoroutine(AddMessage(chatMessages[i].id, chatMessages[i].username, chatMessages[i].text, DateTime.Parse(chatMessages[i].time), sprite, spritesMessage, resolution, chatMessages[i].answerMessage));
                 }
                 else
                 {
-                    CoroutineAddMessage = StartCoroutine(AddMessageRepeit(chatMessages[i].id, chatMessages[i].text, DateTime.Parse(chatMessages[i].time), spritesMessage, resolution, chatMessages[i].answerMessage));
+                    CoroutineAddMessage = StartCoroutine(AddMessageRepeat(chatMessages[i].id, chatMessages[i].text, DateTime.Parse(chatMessages[i].time), spritesMessage, resolution, chatMessages[i].answerMessage));
                 }
 
                 // Waits a frame so each AddMessage measures its height before the next one reads
                 // Content.sizeDelta for placement.
                 yield return new WaitForEndOfFrame();
-                currentUsename = chatMessages[i].username;
+                currentUsername = chatMessages[i].username;
 
                 // The group anchor moves only when a gap over 5 minutes starts a new group; for
                 // example 10:00, 10:04 and 10:07 stay grouped because each is measured from 10:00.
-                if (lastTimetamp != null)
+                if (lastTimestamp != null)
                 {
-                    if ((currentTime - lastTimetamp.Value).TotalMinutes > 5)
+                    if ((currentTime - lastTimestamp.Value).TotalMinutes > 5)
                     {
-                        lastTimetamp = currentTime;
+                        lastTimestamp = currentTime;
                     }
                 }
-                else if (lastTimetamp == null)
+                else if (lastTimestamp == null)
                 {
-                    lastTimetamp = currentTime;
+                    lastTimestamp = currentTime;
                 }
             }
             // Stores the last sender so a later page or new message can continue the same group.
-            G.WebConnection.CurrentUsername = currentUsename;
+            G.WebConnection.CurrentUsername = currentUsername;
             OffLoading();
             CountClick = 0;
         }
@@ -207,7 +207,7 @@ public class ChatView : MonoBehaviour
                     // is the same and no more than 5 minutes passed.
                     if (chatMessages[i + 1].username == chatMessages[i].username && (currentTime - Convert.ToDateTime(chatMessages[i + 1].time)).TotalMinutes <= 5)
                     {
-                        CoroutineAddMessage = StartCoroutine(AddMoreMessageRepeit(chatMessages[i].id, chatMessages[i].text, DateTime.Parse(chatMessages[i].time), spritesMessage, resolution, chatMessages[i].answerMessage));
+                        CoroutineAddMessage = StartCoroutine(AddMoreMessageRepeat(chatMessages[i].id, chatMessages[i].text, DateTime.Parse(chatMessages[i].time), spritesMessage, resolution, chatMessages[i].answerMessage));
                     }
                     else
                     {
@@ -263,9 +263,9 @@ public class ChatView : MonoBehaviour
         StartCoroutine(AddMessage(id, name, message, dateTime, sprite, spritesMessage, resolution, answerMessageData));
     }
 
-    public void OnAddMessageRepeit(int id, string message, DateTime dateTime, List<Sprite> spritesMessage, List<string> resolution, AnswerMessageData answerMessageData)
+    public void OnAddMessageRepeat(int id, string message, DateTime dateTime, List<Sprite> spritesMessage, List<string> resolution, AnswerMessageData answerMessageData)
     {
-        StartCoroutine(AddMessageRepeit(id, message, dateTime, spritesMessage, resolution, answerMessageData));
+        StartCoroutine(AddMessageRepeat(id, message, dateTime, spritesMessage, resolution, answerMessageData));
     }
 
     /// <summary>
@@ -320,7 +320,7 @@ public class ChatView : MonoBehaviour
     /// Appends a grouped follow-up with no header spacing, so it sits tight under the previous
     /// message.
     /// </summary>
-    public IEnumerator AddMessageRepeit(int id, string message, DateTime dateTime, List<Sprite> spritesMessage, List<string> resolution, AnswerMessageData answerMessageData)
+    public IEnumerator AddMessageRepeat(int id, string message, DateTime dateTime, List<Sprite> spritesMessage, List<string> resolution, AnswerMessageData answerMessageData)
     {
         MessageView newMessage = Instantiate(GameResources.Prefabs.Message, Content);
         newMessage.Initialize(id, message, dateTime, spritesMessage, resolution, answerMessageData);
@@ -402,7 +402,7 @@ public class ChatView : MonoBehaviour
         Content.sizeDelta = new UnityEngine.Vector2(Content.sizeDelta.x, _totalHeight);
     }
 
-    public IEnumerator AddMoreMessageRepeit(int id, string message, DateTime dateTime, List<Sprite> spritesMessage, List<string> resolution, AnswerMessageData answerMessageData)
+    public IEnumerator AddMoreMessageRepeat(int id, string message, DateTime dateTime, List<Sprite> spritesMessage, List<string> resolution, AnswerMessageData answerMessageData)
     {
         MessageView newMessage = Instantiate(GameResources.Prefabs.Message, Content).GetComponent<MessageView>();
         newMessage.transform.SetAsFirstSibling();

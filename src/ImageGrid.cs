@@ -60,27 +60,27 @@ public class ImageGrid : MonoBehaviour
                 // Resolution must be "WIDTHxHEIGHT"; a missing part or a non-number throws here
                 // and stops the layout.
                 float naturalWidth = float.Parse(res[0]); // Исходная ширина
-                float naturalHeigth = float.Parse(res[1]); // Исходная высота
+                float naturalHeight = float.Parse(res[1]); // Исходная высота
                 imageObject.Width = naturalWidth;
-                imageObject.Height = naturalHeigth;
+                imageObject.Height = naturalHeight;
                 // Every image is fitted to the slot width, so its height follows its own ratio;
                 // e.g. 1920x1080 into a 96.7 slot gives about 54.4.
                 float scaleFactor = slotWidth / naturalWidth; // % на который нужно уменьшить новосозданный объект (оптимальное масштабирование)
-                float newHeigth = naturalHeigth * scaleFactor;
+                float newHeight = naturalHeight * scaleFactor;
 
                 // Находим биггест раму для выравнивания в одной оси строки
-                if (newHeigth > rowHeight)
+                if (newHeight > rowHeight)
                 {
                     // The tallest image sets the row height so the next row starts below all of
                     // this row.
-                    rowHeight = newHeigth;
+                    rowHeight = newHeight;
                 }
 
                 // Позиция
                 imageRect.anchoredPosition = new Vector2(currentX, -totalHeight);
 
                 // Размер
-                imageRect.sizeDelta = new Vector2(slotWidth, newHeigth);
+                imageRect.sizeDelta = new Vector2(slotWidth, newHeight);
                 
                 imageObject.Image.rectTransform.sizeDelta = imageRect.sizeDelta;
 

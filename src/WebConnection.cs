@@ -220,7 +220,7 @@ public class WebConnection : MonoBehaviour
                 // previous block without repeating name and avatar.
                 if (CurrentUsername == message.fromUsername && message.answerMessage.username == null)
                 {
-                    G.ChatView.OnAddMessageRepeit(message.id, message.message, DateTime.Now, imagesInMessage,
+                    G.ChatView.OnAddMessageRepeat(message.id, message.message, DateTime.Now, imagesInMessage,
                         resolutions, message.answerMessage);
                 }
                 else
