@@ -84,7 +84,6 @@ public class AudioTransmitter : MonoBehaviour
     private void PlayReceivedAudio()
     {
         // The clip stays 2048 samples long; any further received samples are not written into it.
-        _playBuffer = new float[ReceivedAudioBuffer.Count];
         _playBuffer = ReceivedAudioBuffer.ToArray();
 
         _audioClip.SetData(_playBuffer, 0);

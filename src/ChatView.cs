@@ -56,8 +56,7 @@ public class ChatView : MonoBehaviour
 
         if (request.result == UnityWebRequest.Result.Success)
         {
-            ChatMessage[] chatMessages = JsonConvert.DeserializeObject<ChatMessage[]>(request.downloadHandler.text);
-            return chatMessages;
+            return JsonConvert.DeserializeObject<ChatMessage[]>(request.downloadHandler.text);
         }
         else
         {
@@ -150,18 +149,11 @@ public class ChatView : MonoBehaviour
     /// </summary>
     private static Sprite GetSpriteChatMessage(string base64)
     {
-        Sprite sprite = null;
         if (base64 == null || base64 == "")
         {
             return null;
         }
-        Sprite decodeImage = DownloaderImage.Instance.DecodeImage(base64);
-        if (decodeImage != null)
-        {
-            sprite = decodeImage;
-        }
-
-        return sprite;
+        return DownloaderImage.Instance.DecodeImage(base64);
     }
 
     /// <summary>
@@ -399,12 +391,12 @@ public class ChatView : MonoBehaviour
         newMessage.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0 - value);
 
         _totalHeight += newHeight;
-        Content.sizeDelta = new UnityEngine.Vector2(Content.sizeDelta.x, _totalHeight);
+        Content.sizeDelta = new Vector2(Content.sizeDelta.x, _totalHeight);
     }
 
     public IEnumerator AddMoreMessageRepeat(int id, string message, DateTime dateTime, List<Sprite> spritesMessage, List<string> resolution, AnswerMessageData answerMessageData)
     {
-        MessageView newMessage = Instantiate(GameResources.Prefabs.Message, Content).GetComponent<MessageView>();
+        MessageView newMessage = Instantiate(GameResources.Prefabs.Message, Content);
         newMessage.transform.SetAsFirstSibling();
         newMessage.Initialize(id, message, dateTime, spritesMessage, resolution, answerMessageData);
 
@@ -437,7 +429,7 @@ public class ChatView : MonoBehaviour
         newMessage.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
 
         _totalHeight += newHeight;
-        Content.sizeDelta = new UnityEngine.Vector2(Content.sizeDelta.x, _totalHeight);
+        Content.sizeDelta = new Vector2(Content.sizeDelta.x, _totalHeight);
     }
 
     /// <summary>

@@ -127,7 +127,7 @@ public class CopyImage : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
             {
                 GameObject message = MessageBox.Show("Изображение скопировано!", CanvasLink.Transform,
                     PointMessageBox.position);
-                Destroy(message.gameObject, 2f);
+                Destroy(message, 2f);
             }
         }
         else

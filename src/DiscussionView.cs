@@ -207,15 +207,15 @@ public class DiscussionView : MonoBehaviour
 
         // Reuses the cached list when the server page is no larger than the cache; otherwise
         // caches the new page.
-        if (chatMessages.Result != null && ChatMessages != null && chatMessages.Result.Length <= this.ChatMessages.Count && ChatMessages.Count > 0)
+        if (chatMessages.Result != null && ChatMessages != null && chatMessages.Result.Length <= ChatMessages.Count && ChatMessages.Count > 0)
         {
-            yield return G.ChatView.CoroutineLoadMessage = G.ChatView.StartCoroutine(G.ChatView.LoadMessages(this.ChatMessages));
+            yield return G.ChatView.CoroutineLoadMessage = G.ChatView.StartCoroutine(G.ChatView.LoadMessages(ChatMessages));
         }
         else if (chatMessages.IsCompleted && chatMessages.Result != null)
         {
-            this.ChatMessages = chatMessages.Result.ToList();
+            ChatMessages = chatMessages.Result.ToList();
 
-            yield return G.ChatView.CoroutineLoadMessage = G.ChatView.StartCoroutine(G.ChatView.LoadMessages(this.ChatMessages));
+            yield return G.ChatView.CoroutineLoadMessage = G.ChatView.StartCoroutine(G.ChatView.LoadMessages(ChatMessages));
         }
 
         G.ChatView.InputView.answerInputView.Panel.SetActive(false);

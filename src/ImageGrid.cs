@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System;
+using System.Collections.Generic;
 
 /// <summary>
 /// Lays attached photos out in a fixed-column grid inside ContentPhoto, each scaled to the slot
@@ -15,7 +15,7 @@ public class ImageGrid : MonoBehaviour
     public RectTransform ContentPhoto;
 
     // Метод для создания и позиционирования изображений
-    public void CreateAttachedImages(System.Collections.Generic.List<Sprite> attachedSprites, System.Collections.Generic.List<string> resolutions)
+    public void CreateAttachedImages(List<Sprite> attachedSprites, List<string> resolutions)
     {
         float maxWidth = ContentPhoto.rect.width; // Максимальная ширина контейнера
         float totalHeight = 0f; // Общая высота

@@ -29,9 +29,7 @@ public class ImagePicker
         // Проверка открытия диалога
         if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
-            string filePath = dialog.FileName;
-            
-            return filePath;
+            return dialog.FileName;
         }
         // Cancel returns an empty string, which callers check against "".
         return "";
@@ -54,9 +52,7 @@ public class ImagePicker
         // Проверка открытия диалога
         if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
-            string filePath = dialog.FileName;
-
-            return filePath;
+            return dialog.FileName;
         }
         return "";
     }
@@ -77,9 +73,7 @@ public class ImagePicker
         // Проверка открытия диалога
         if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
-            string[] filePaths = dialog.FileNames;
-
-            return filePaths;
+            return dialog.FileNames;
         }
         // Unlike the single-file dialog, cancel here returns null rather than an empty value.
         return null;

@@ -153,8 +153,7 @@ public class ListOfConversations : MonoBehaviour
             await request.SendWebRequest();
             if (request.result == UnityWebRequest.Result.Success)
             {
-                var conversationData = JsonConvert.DeserializeObject<ConversationData[]>(request.downloadHandler.text);
-                return conversationData;
+                return JsonConvert.DeserializeObject<ConversationData[]>(request.downloadHandler.text);
             }
             // Any failed request yields null, which the callers route to UpdateConversation, where
             // it is only logged.
@@ -171,8 +170,7 @@ public class ListOfConversations : MonoBehaviour
             await request.SendWebRequest();
             if (request.result == UnityWebRequest.Result.Success)
             {
-                var conversationData = JsonConvert.DeserializeObject<ConversationData[]>(request.downloadHandler.text);
-                return conversationData;
+                return JsonConvert.DeserializeObject<ConversationData[]>(request.downloadHandler.text);
             }
             return null;
         }

@@ -112,7 +112,7 @@ public class MessageSender : MonoBehaviour
         formData.AddField("text", InputField.text);
         // A reply id is attached only while the reply panel is visible, and the panel closes right
         // after.
-        if (G.ChatView.InputView.answerInputView.Panel.activeSelf == true)
+        if (G.ChatView.InputView.answerInputView.Panel.activeSelf)
         {
             formData.AddField("answer_message_id", G.ChatView.InputView.answerInputView.view.Id);
             print("Id сообщения на которое отвечаю: " + G.ChatView.InputView.answerInputView.view.Id);

@@ -266,7 +266,7 @@ public class ProfileImageEditor : MonoBehaviour, IDragHandler, IBeginDragHandler
         Vector2 targetPosition = contentStartPosition + correctedDelta;
 
         // Установка позиции с учетом границ
-        Image.rectTransform.anchoredPosition = CalculateElasticPosition(targetPosition); ;
+        Image.rectTransform.anchoredPosition = CalculateElasticPosition(targetPosition);
     }
 
     // Эластичное перетаскивание по контейнеру

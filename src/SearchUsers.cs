@@ -40,7 +40,7 @@ public class SearchUsers : MonoBehaviour
 
         // Sending a friend request. Informing about successful sending.
         var success = MessageBox.Show("Заявка отправлена успешно", transform, PointMessageBox.position, false);
-        Destroy(success.gameObject, 5);
+        Destroy(success, 5);
 
         Vector3 oldPosition = success.transform.position;
         sequence.Append(success.transform.DOMoveY(success.transform.position.y + 1f, 1f));

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 
-public class SetUnderline : MonoBehaviour, UnityEngine.EventSystems.IPointerEnterHandler, UnityEngine.EventSystems.IPointerExitHandler
+public class SetUnderline : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
     private TMP_Text _text;
 

@@ -95,8 +95,7 @@ public class ShowRequestFriend : MonoBehaviour
     {
         try
         {
-            var request = JsonConvert.DeserializeObject<FriendRequestData[]>(jsonString);
-            return request;
+            return JsonConvert.DeserializeObject<FriendRequestData[]>(jsonString);
         }
         catch
         {

@@ -319,7 +319,7 @@ public class WebConnection : MonoBehaviour
     /// <summary>
     /// Returns null on malformed JSON; the caller then fails inside the queued lambda.
     /// </summary>
-    private ServerMessage GetServerMessage(String data)
+    private ServerMessage GetServerMessage(string data)
     {
         try
         {
