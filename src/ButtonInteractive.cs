@@ -7,9 +7,9 @@ using UnityEngine.UI;
 /// </summary>
 public class ButtonInteractive : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler
 {
-    public Color EnterColor = new Color(1, 1, 1, 1);
+    public Color EnterColor = Color.white;
     public Color ExitColor;
-    public Color DownColor = new Color(1, 1, 1, 1);
+    public Color DownColor = Color.white;
 
     public MaskableGraphic Image;
 

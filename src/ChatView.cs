@@ -426,7 +426,7 @@ public class ChatView : MonoBehaviour
             }
         }
 
-        newMessage.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
+        newMessage.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 
         _totalHeight += newHeight;
         Content.sizeDelta = new Vector2(Content.sizeDelta.x, _totalHeight);

@@ -100,7 +100,7 @@ public class CreateGroups : MonoBehaviour
                     {
                         Add(selectAddUsers);
                         selectAddUsers.SwitchForSuccessIcon();
-                        selectAddUsers.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
+                        selectAddUsers.GetComponent<Image>().color = Color.clear;
                         selectAddUsers.Button.interactable = false;
                     }
                 }

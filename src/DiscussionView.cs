@@ -61,7 +61,7 @@ public class DiscussionView : MonoBehaviour
             }
             else
             {
-                Status.color = new Color(0.5f, 0.5f, 0.5f, 1);
+                Status.color = Color.gray;
             }
         }
         else

@@ -14,7 +14,7 @@ public class ImageSizeFromTexture
         else
         {
             Debug.LogError("Texture is null!");
-            return new Vector2Int(0, 0);
+            return Vector2Int.zero;
         }
     }
 }

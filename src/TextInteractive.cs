@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 public class TextInteractive : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler
 {
     public TMP_Text Text;
-    public Color Color = new Color(1, 1, 1, 1);
+    public Color Color = Color.white;
     public Color ExitColor;
     public TypeInteractive TypeInteractive;
 

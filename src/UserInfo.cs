@@ -21,7 +21,7 @@ public class UserInfo : MonoBehaviour
         // An empty status leaves the color unchanged. "Online" is green and anything else grey.
         if (Status != null && status != string.Empty)
         {
-            Status.color = status == "Online" ? Color.green : new Color(0.5f, 0.5f, 0.5f, 1);
+            Status.color = status == "Online" ? Color.green : Color.gray;
         }
     }
 
@@ -39,7 +39,7 @@ public class UserInfo : MonoBehaviour
 
         if (Status != null && status != string.Empty)
         {
-            Status.color = status == "Online" ? Color.green : new Color(0.5f, 0.5f, 0.5f, 1);
+            Status.color = status == "Online" ? Color.green : Color.gray;
         }
     }
 

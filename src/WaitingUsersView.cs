@@ -26,7 +26,7 @@ public class WaitingUsersView : MonoBehaviour
         Image.sprite = sprite;
         Type = type;
         State = state;
-        StateStatus.color = state == "Online" ? Color.green : new Color(0.5f, 0.5f, 0.5f, 1);
+        StateStatus.color = state == "Online" ? Color.green : Color.gray;
     }
 
     public void OnCancel()

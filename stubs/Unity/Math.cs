@@ -87,6 +87,8 @@ namespace UnityEngine
             this.y = y;
         }
 
+        public static Vector2Int zero => new Vector2Int(0, 0);
+
         public override string ToString() => $"({x}, {y})";
     }
 
@@ -113,6 +115,7 @@ namespace UnityEngine
 
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
+        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
         public static Color clear => new Color(0, 0, 0, 0);
         public static Color green => new Color(0, 1, 0, 1);
 
