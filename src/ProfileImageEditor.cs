@@ -63,7 +63,6 @@ public class ProfileImageEditor : MonoBehaviour, IDragHandler, IBeginDragHandler
         Image.rectTransform.sizeDelta = new Vector2(size.height, size.width);
 
         // Коэффициенты для изменения размера фотографии на грани по контейнеру
-        #region new
         if (size.width < Square.rectTransform.rect.width)
         {
             // Scale is raised until the image's short side fills Square; e.g. Square 300, image
@@ -95,7 +94,6 @@ public class ProfileImageEditor : MonoBehaviour, IDragHandler, IBeginDragHandler
                 maxScale = size.height / Square.rectTransform.rect.height * 2;
             }
         }
-        #endregion
 
         // Изменение scale у ImageProfileEditor
         Image.transform.localScale = new Vector2(minScale, minScale);
