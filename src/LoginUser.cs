@@ -51,12 +51,12 @@ public class LoginUser : MonoBehaviour
             {
                 error.text = "";
 
-                var json = JsonConvert.DeserializeObject<UserData>(www.downloadHandler.text);
+                var userData = JsonConvert.DeserializeObject<UserData>(www.downloadHandler.text);
 
                 //Не верные данные
-                if (json.id_user == 0)
+                if (userData.id_user == 0)
                 {
-                    error.text = json.invalid;
+                    error.text = userData.invalid;
 
                     yield break;
                 }
@@ -67,34 +67,34 @@ public class LoginUser : MonoBehaviour
 
                 Loading.gameObject.SetActive(true);
 
-                ClientInfo.Instance.Initialization(json.id_user, json.username, json.path_image, json.path_banner);
+                ClientInfo.Instance.Initialization(userData.id_user, userData.username, userData.path_image, userData.path_banner);
 
-                var icon = DownloaderImage.Instance.DownloadImageAsync(json.path_image);
+                var icon = DownloaderImage.Instance.DownloadImageAsync(userData.path_image);
                 yield return new WaitUntil(() => icon.IsCompleted);
 
                 Sprite banner = null;
 
-                if (json.path_banner != null)
+                if (userData.path_banner != null)
                 {
-                    var tempBanner = DownloaderImage.Instance.DownloadImageAsync(json.path_banner);
+                    var tempBanner = DownloaderImage.Instance.DownloadImageAsync(userData.path_banner);
                     yield return new WaitUntil(() => tempBanner.IsCompleted);
                     banner = tempBanner.Result;
                 }
 
                 if (icon.IsCompleted && icon.Result != null)
                 {
-                    ProfileView.Instance.Initialization(json.username, icon.Result, "");
+                    ProfileView.Instance.Initialization(userData.username, icon.Result, "");
                 }
 
                 for (int i = 0; i < G.UsersInfo.Length; i++)
                 {
                     if (G.UsersInfo[i].Photo == null)
                     {
-                        G.UsersInfo[i].Initialization(json.username, email);
+                        G.UsersInfo[i].Initialization(userData.username, email);
                     }
                     else
                     {
-                        G.UsersInfo[i].Initialization(json.username, icon.Result, banner, "");
+                        G.UsersInfo[i].Initialization(userData.username, icon.Result, banner, "");
                     }
                 }
 
