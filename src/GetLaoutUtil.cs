@@ -9,8 +9,6 @@ public class GetLaoutUtil
     /// </summary>
     public static PhotoLayoutData CalculateLayout(Sprite sprite, float width, float height, float verticalHeight, float horizontalHeight)
     {
-        Vector2 size = new Vector2(width, height);
-
         float maxHeight = verticalHeight > horizontalHeight ? verticalHeight : horizontalHeight;
 
         return new PhotoLayoutData
@@ -19,7 +17,7 @@ public class GetLaoutUtil
                 0,
                 0,
                 maxHeight,
-                maxHeight * (size.y / size.x)),
+                maxHeight * (height / width)),
             sprite = sprite
         };
     }
@@ -41,11 +39,9 @@ public class GetLaoutUtil
         {
             float panelWidth = viewPanelRectTransform.rect.width;
             float panelHeight = viewPanelRectTransform.rect.height;
-            float imageWidth = width;
-            float imageHeight = height;
 
-            float scaleX = panelWidth / imageWidth;
-            float scaleY = panelHeight / imageHeight;
+            float scaleX = panelWidth / width;
+            float scaleY = panelHeight / height;
 
             // The smaller axis scale keeps the whole image inside the panel: a panel of 800x600
             // and an image of 1600x900 give 0.5.
